@@ -15,7 +15,7 @@ namespace LORNEZA.Helpers
             _platform = platform ?? throw new System.ArgumentNullException(nameof(platform));
         }
 
-        public Task<(string ThumbnailPath, string GifPath)> ProcessAsync(
+        public Task<(string VideoPath, string ThumbPath)> ProcessAsync(
             string inputPath) => _platform.ProcessAsync(inputPath);
     }
 }

@@ -11,5 +11,6 @@ public enum MediaType
     Video,
     Audio,
     File,
-    Sticker
+    Sticker,
+    Text
 }

@@ -1,6 +1,7 @@
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
+using LORNEZA.Data;
 
 namespace LORNEZA.Services
 {
@@ -18,13 +19,13 @@ namespace LORNEZA.Services
         // CLIENT HELPERS
         // ------------------------------------------------------------
 
-        public static HttpClient CreateDefaultClient(string baseUrl = "https://api.chatservice.example/")
+        public static HttpClient CreateDefaultClient(string? baseUrl = null)
         {
             // Each request may run for up to 10 minutes. With RetryAsync's three attempts plus 0.5
             // s and 1 s waits, one call can take about 30 minutes before it fails.
             return new HttpClient
             {
-                BaseAddress = new Uri(baseUrl),
+                BaseAddress = new Uri(baseUrl ?? ApiConstants.ChatApiUrl + "/"),
                 Timeout = TimeSpan.FromMinutes(10)
             };
         }

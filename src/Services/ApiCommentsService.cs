@@ -13,7 +13,7 @@ namespace LORNEZA.Services
         /// returns false, 0 or an empty collection, so failures look like empty data.
         /// </summary>
         private readonly HttpClient _http;
-        private const string ApiBaseUrl = "https://api.chatservice.example/";
+        private static string ApiBaseUrl => ApiConstants.ChatApiUrl + "/";
 
         /// <summary>
         /// Each access creates a new Uri instance.

@@ -34,7 +34,7 @@ namespace LORNEZA.Services
         public HeartbeatService()
             : this(new HttpClient
             {
-                BaseAddress = new Uri("https://api.videoapp.example/"),
+                BaseAddress = new Uri(ApiConstants.BaseUrl + "/"),
                 Timeout = TimeSpan.FromSeconds(15),
             })
         {

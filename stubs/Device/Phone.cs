@@ -1,0 +1,28 @@
+// Stand-in for the phone that hosts LORNEZA: it gives MAUI's platform part (settings, secure storage,
+// files, main thread) to the app, keeping its state in one folder.
+using System.Reflection;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Storage;
+
+namespace Stubs.Device;
+
+public static class Phone
+{
+    public static string Folder { get; private set; } = "";
+
+    /// <summary>Turns the phone on with its state in the given folder (a new one when omitted).</summary>
+    public static void Start(string? folder = null)
+    {
+        Folder = Directory.CreateDirectory(folder ?? Path.Combine(Path.GetTempPath(), "lorneza-device-" + Guid.NewGuid().ToString("N"))).FullName;
+        DispatcherProvider.SetCurrent(new DeviceDispatcher());
+        var preferences = new DevicePreferences(Path.Combine(Folder, "preferences.json"));
+        SetDefault(typeof(Preferences), "SetDefault", preferences);
+        SetDefault(typeof(SecureStorage), "SetDefault", new DeviceSecureStorage(preferences));
+        SetDefault(typeof(FileSystem), "SetCurrent", new DeviceFileSystem(Folder));
+    }
+
+    /// <summary>Essentials keeps its implementation setters internal; the host calls them.</summary>
+    internal static void SetDefault(Type essentials, string setter, object implementation)
+        => essentials.GetMethod(setter, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!
+            .Invoke(null, [implementation]);
+}

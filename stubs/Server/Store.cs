@@ -1,0 +1,120 @@
+// Stand-in for LORNEZA's backend database: every record the server keeps, in memory.
+using System.Text.Json.Serialization;
+
+namespace Stubs.Server;
+
+public class User
+{
+    public int Id { get; set; }
+    public string Name { get; set; } = "";
+    public string Surname { get; set; } = "";
+    public string FullName => (Name + " " + Surname).Trim();
+    public string Email { get; set; } = "";
+    public string PhoneNumber { get; set; } = "";
+    [JsonIgnore] public string Password { get; set; } = "";
+    public string ProfilePicture { get; set; } = "";
+    public double Latitude { get; set; }
+    public double Longitude { get; set; }
+    [JsonIgnore] public DateTime? LastSeen { get; set; }
+    /// <summary>Online while a heartbeat came in the last two minutes (the app sends one a minute).</summary>
+    public bool IsLoggedIn => LastSeen > DateTime.UtcNow.AddMinutes(-2);
+}
+
+public class Comment
+{
+    public int Id { get; set; }
+    public int VideoId { get; set; }
+    public int UserId { get; set; }
+    public string? UserName { get; set; }
+    public string ProfileImagePath { get; set; } = "";
+    public string Text { get; set; } = "";
+    public DateTime PostedAt { get; set; }
+    public int? ParentCommentId { get; set; }
+    [JsonIgnore] public HashSet<int> Likers { get; } = new();
+    public int LikesCount => Likers.Count;
+    public List<Comment> Replies { get; set; } = new();
+}
+
+public class Invite
+{
+    public int Id { get; set; }
+    public int FromUserId { get; set; }
+    public int ToUserId { get; set; }
+    public bool Accepted { get; set; }
+}
+
+public record Block(int UserId, int BlockedUserId);
+
+public record Report(int ReporterId, int ReportedUserId, int ChatId, string Reason, string? Notes);
+
+public class Chat
+{
+    public int ChatId { get; set; }
+    public int User1Id { get; set; }
+    public int User2Id { get; set; }
+    [JsonIgnore] public Dictionary<int, DateTime> HiddenAfter { get; } = new();
+    public int Other(int userId) => userId == User1Id ? User2Id : User1Id;
+}
+
+public class Message
+{
+    public int ChatMessageId { get; set; }
+    public int ChatId { get; set; }
+    public int FromUserId { get; set; }
+    public int ToUserId { get; set; }
+    public string? Content { get; set; }
+    public DateTime Timestamp { get; set; }
+    public string? ClientMessageId { get; set; }
+    public string Status { get; set; } = "Sent";
+    public int MessageMediaType { get; set; }
+    public string? MediaFilePath { get; set; }
+    public string? FileName { get; set; }
+    public int VoiceDurationSeconds { get; set; }
+    public int? ReplyToMessageId { get; set; }
+    public DateTime? HiddenForUser1After { get; set; }
+    public DateTime? HiddenForUser2After { get; set; }
+}
+
+public record MediaFile(string ContentType, byte[] Data);
+
+public class Store
+{
+    private int _nextId;
+
+    public List<User> Users { get; } = new();
+    public List<Comment> Comments { get; } = new();
+    public List<Invite> Invites { get; } = new();
+    public List<Block> Blocks { get; } = new();
+    public List<Report> Reports { get; } = new();
+    public List<Chat> Chats { get; } = new();
+    public List<Message> Messages { get; } = new();
+    /// <summary>Uploaded files by key; a key is issued by a presign before its upload.</summary>
+    public Dictionary<string, MediaFile?> Media { get; } = new();
+
+    public int NextId() => Interlocked.Increment(ref _nextId);
+
+    public User? FindUser(int id) => Users.FirstOrDefault(u => u.Id == id);
+
+    public User AddUser(string name, string surname, string email, string phone, string password)
+    {
+        var user = new User { Id = NextId(), Name = name, Surname = surname, Email = email, PhoneNumber = phone, Password = password };
+        Users.Add(user);
+        return user;
+    }
+
+    public bool Blocked(int userId, int otherId) => Blocks.Contains(new Block(userId, otherId));
+
+    public bool AreContacts(int a, int b) => Invites.Any(i => i.Accepted &&
+        ((i.FromUserId == a && i.ToUserId == b) || (i.FromUserId == b && i.ToUserId == a)));
+
+    public Chat ChatBetween(int a, int b)
+    {
+        var chat = Chats.FirstOrDefault(c => (c.User1Id == a && c.User2Id == b) || (c.User1Id == b && c.User2Id == a));
+        if (chat == null)
+        {
+            chat = new Chat { ChatId = NextId(), User1Id = a, User2Id = b };
+            Chats.Add(chat);
+        }
+        return chat;
+    }
+}

@@ -1,0 +1,51 @@
+using Stubs.Device;
+using Stubs.Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace LORNEZA.Tests;
+
+/// <summary>
+/// One backend stand-in on 127.0.0.1 for the whole run, with the app's hosts pointed at it, and the
+/// phone stand-in turned on.
+/// </summary>
+public static class TestHost
+{
+    public static Store Store { get; } = new();
+    public static string Url { get; }
+
+    static TestHost()
+    {
+        var app = ServerApp.Build(["--urls", "http://127.0.0.1:0"], Store);
+        app.StartAsync().GetAwaiter().GetResult();
+        Url = app.Urls.First();
+        Environment.SetEnvironmentVariable("LORNEZA_API_URL", Url);
+        Environment.SetEnvironmentVariable("LORNEZA_CHAT_API_URL", Url);
+        Phone.Start();
+    }
+
+    /// <summary>Starts the host as the test assembly loads, before any test makes a service.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void Load() => _ = Url;
+
+    public static User NewUser(string name = "Thandi", string surname = "Nkosi")
+    {
+        lock (Store)
+        {
+            var n = Store.NextId();
+            return Store.AddUser(name, surname, $"{name.ToLower()}{n}@mail.example", $"+2782{n:D7}", "secret1");
+        }
+    }
+
+    /// <summary>Waits for a condition that background work makes true.</summary>
+    public static async Task Until(Func<bool> condition, int seconds = 10)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > end) throw new TimeoutException("condition not met");
+            await Task.Delay(20);
+        }
+    }
+}
