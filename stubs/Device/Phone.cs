@@ -1,6 +1,8 @@
 // Stand-in for the phone that hosts LORNEZA: it gives MAUI's platform part (settings, secure storage,
 // files, main thread) to the app, keeping its state in one folder.
 using System.Reflection;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Storage;
 
@@ -9,6 +11,12 @@ namespace Stubs.Device;
 public static class Phone
 {
     public static string Folder { get; private set; } = "";
+
+    /// <summary>Where the phone is; null while it has no location fix.</summary>
+    public static Microsoft.Maui.Devices.Sensors.Location? Location { get; set; }
+
+    /// <summary>What the phone's other apps were asked to open ("map lat,lon", "browser url"), oldest first.</summary>
+    public static List<string> Opened { get; } = new();
 
     /// <summary>Turns the phone on with its state in the given folder (a new one when omitted).</summary>
     public static void Start(string? folder = null)
@@ -19,7 +27,13 @@ public static class Phone
         SetDefault(typeof(Preferences), "SetDefault", preferences);
         SetDefault(typeof(SecureStorage), "SetDefault", new DeviceSecureStorage(preferences));
         SetDefault(typeof(FileSystem), "SetCurrent", new DeviceFileSystem(Folder));
+        SetDefault(typeof(Map), "SetDefault", new DeviceMap());
+        SetDefault(typeof(Browser), "SetDefault", new DeviceBrowser());
+        SetDefault(typeof(Geolocation), "SetDefault", new DeviceGeolocation());
     }
+
+    /// <summary>Android creating an activity: it becomes the current one and its OnCreate runs.</summary>
+    public static void Launch(Android.App.Activity activity) => activity.PerformCreate();
 
     /// <summary>Essentials keeps its implementation setters internal; the host calls them.</summary>
     internal static void SetDefault(Type essentials, string setter, object implementation)

@@ -23,7 +23,7 @@ namespace LORNEZA.Platforms.Android
         /// </summary>
         private const long MaxDurationMs = 60_000;
 
-        public async Task<(string videoPath, string thumbnailPath)> ProcessAsync(string inputPath)
+        public async Task<(string VideoPath, string ThumbPath)> ProcessAsync(string inputPath)
         {
             // Only a missing input throws. A failure in duration reading or trimming falls back to
             // the untrimmed input.
@@ -131,7 +131,7 @@ namespace LORNEZA.Platforms.Android
                         break;
 
                     bufferInfo.PresentationTimeUs = sampleTimeUs;
-                    bufferInfo.Flags = extractor.SampleFlags;
+                    bufferInfo.Flags = (MediaCodecBufferFlags)extractor.SampleFlags;
 
                     int trackIndex = extractor.SampleTrackIndex;
                     muxer.WriteSampleData(muxerTrackIndices[trackIndex], buffer, bufferInfo);

@@ -37,7 +37,7 @@ namespace LORNEZA.Platforms.Android.Services
                     if (File.Exists(outPath)) return outPath;
 
                     // 480×270 is a 16:9 target size.
-                    using var bmp = ThumbnailUtils.CreateVideoThumbnail(new Java.IO.File(videoPath), new Size(480, 270), null);
+                    using var bmp = ThumbnailUtils.CreateVideoThumbnail(new Java.IO.File(videoPath), new global::Android.Util.Size(480, 270), null);
                     if (bmp == null) return null;
                     using var fs = new FileStream(outPath, FileMode.Create, FileAccess.Write);
                     bmp.Compress(Bitmap.CompressFormat.Jpeg, 85, fs);
