@@ -13,6 +13,9 @@ public static class ApiConstants
     /// <summary>Chat and comments API - no trailing slash.</summary>
     public static string ChatApiUrl => Host("LORNEZA_CHAT_API_URL", "https://api.chatservice.example");
 
+    /// <summary>Nearby-people search host - no trailing slash.</summary>
+    public static string NearbyUrl => Host("LORNEZA_NEARBY_URL", "https://nearby.videoapp.example");
+
     private static string Host(string variable, string fallback)
         => (Environment.GetEnvironmentVariable(variable) ?? fallback).TrimEnd('/');
 }

@@ -5,6 +5,7 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Extensions.DependencyInjection;
 using System.Linq;
+using Microsoft.AspNetCore.SignalR.Client;
 
 namespace LORNEZA
 {
@@ -418,6 +419,7 @@ namespace LORNEZA
             searchingRow.Children.Add(new Label { Text = "Searching nearby...", FontSize = 13, TextColor = textMuted, VerticalOptions = LayoutOptions.Center });
             searchingPanel.Content = searchingRow;
             body.Children.Add(searchingPanel);
+            body.Children.Add(SearchProgressBar);
 
             var resultsHeader = new Grid
             {
@@ -547,7 +549,7 @@ namespace LORNEZA
                     int selectedIndex = DistancePicker.SelectedIndex;
                     if (selectedIndex >= 0)
                     {
-                        var items = DistancePicker.ItemsSource ?? DistancePicker.Items;
+                        var items = (object?)DistancePicker.ItemsSource ?? DistancePicker.Items;
                         if (items is System.Collections.IList list && selectedIndex < list.Count)
                         {
                             savedTarget = list[selectedIndex]?.ToString();
@@ -720,5 +722,49 @@ namespace LORNEZA
         }
 
         private Frame CreateUserTemplate() => UserTemplateView.BuildFrame(_hubConnection);
+
+        private HubConnection _hubConnection = null!;
+        private readonly ProgressBar SearchProgressBar = new() { Progress = 1, ProgressColor = Color.FromArgb("#A855F7"), IsVisible = false };
+
+        public bool ShowOnlyLoggedIn { get; set; }
+
+        public Users? LoggedInUser { get; }
+
+        /// <summary>
+        /// Opened for the signed-in user; the search itself finds the user by the address the
+        /// search server sees.
+        /// </summary>
+        public SearchContactsPage(Users loggedInUser) : this()
+        {
+            LoggedInUser = loggedInUser;
+        }
+
+        /// <summary>Connects to the chat hub, which the result rows use to send invites.</summary>
+        private void InitializeSignalR()
+        {
+            _hubConnection = new HubConnectionBuilder().WithUrl(ApiConstants.ChatHubUrl).Build();
+            _ = StartHubAsync();
+        }
+
+        private async Task StartHubAsync()
+        {
+            try { await _hubConnection.StartAsync(); }
+            catch (Exception) { /* offline: the rows' invites fail until the hub is back */ }
+        }
+
+        /// <summary>Starts the hub again whenever its connection closes.</summary>
+        private void MonitorConnection()
+        {
+            _hubConnection.Closed += async _ =>
+            {
+                await Task.Delay(TimeSpan.FromSeconds(2));
+                await StartHubAsync();
+            };
+        }
+
+        private async void OnBackClicked(object? sender, TappedEventArgs e)
+        {
+            await Navigation.PopAsync();
+        }
     }
 }

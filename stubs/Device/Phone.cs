@@ -23,6 +23,8 @@ public static class Phone
     {
         Folder = Directory.CreateDirectory(folder ?? Path.Combine(Path.GetTempPath(), "lorneza-device-" + Guid.NewGuid().ToString("N"))).FullName;
         DispatcherProvider.SetCurrent(new DeviceDispatcher());
+        typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!
+            .Invoke(null, [(Func<bool>)(() => true), (Action<Action>)(action => action())]);
         var preferences = new DevicePreferences(Path.Combine(Folder, "preferences.json"));
         SetDefault(typeof(Preferences), "SetDefault", preferences);
         SetDefault(typeof(SecureStorage), "SetDefault", new DeviceSecureStorage(preferences));

@@ -38,6 +38,7 @@ public class Dialog
 public class Screen
 {
     private static readonly PropertyInfo PlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!;
+    private static readonly MethodInfo FlushPendingActions = typeof(Page).GetMethod("FlushPendingActions", BindingFlags.Instance | BindingFlags.NonPublic)!;
     private static readonly MethodInfo SendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!;
 
     private readonly List<Element> _handles = new();
@@ -78,7 +79,9 @@ public class Screen
     /// <summary>Lets the page reach the screen's dialogs; alerts it asked for before then show now.</summary>
     private static void Enable(Page? page)
     {
-        if (page != null && !(bool)PlatformEnabled.GetValue(page)!) PlatformEnabled.SetValue(page, true);
+        if (page == null || (bool)PlatformEnabled.GetValue(page)!) return;
+        PlatformEnabled.SetValue(page, true);
+        FlushPendingActions.Invoke(page, [null, EventArgs.Empty]);
     }
 
     /// <summary>The page on top: the last modal page, else the window's page (inside its NavigationPage).</summary>
@@ -225,6 +228,27 @@ public class Screen
             ?? throw new ArgumentException($"Nothing shows \"{text}\":\n{Render()}");
     }
 
+    /// <summary>The screen's controls of one kind (switches, sliders, carousels), in order.</summary>
+    public List<T> FindAll<T>() where T : Element
+    {
+        Render();
+        return _handles.OfType<T>().ToList();
+    }
+
+    /// <summary>The control showing the text inside the list item that shows the other text.</summary>
+    public Element Find(string text, string inItemWith)
+    {
+        Render();
+        bool InItem(Element e)
+        {
+            for (var p = e.Parent; p != null; p = p.Parent)
+                if (p is View v && _items.ContainsValue(v)) return Describe(v).Contains(inItemWith);
+            return false;
+        }
+        return _handles.FirstOrDefault(e => InItem(e) && Describe(e).Contains(text))
+            ?? throw new ArgumentException($"No \"{text}\" beside \"{inItemWith}\":\n{Render()}");
+    }
+
     private static string Describe(Element element) => element switch
     {
         Label label => label.FormattedText?.ToString() ?? label.Text ?? "",
@@ -288,7 +312,7 @@ public class Screen
 
     public void Toggle(string text) => Toggle(Find(text));
 
-    private static void Toggle(Element element)
+    public static void Toggle(Element element)
     {
         if (element is Switch toggle) toggle.IsToggled = !toggle.IsToggled;
         else if (element is CheckBox box) box.IsChecked = !box.IsChecked;

@@ -8,12 +8,16 @@ public static class ServerApp
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
-        var app = builder.Build();
         store ??= new Store();
+        builder.Services.AddSingleton(store);
+        builder.Services.AddSignalR();
+        var app = builder.Build();
         app.MapComments(store);
         app.MapChats(store);
         app.MapMedia(store);
         app.MapUsers(store);
+        app.MapNearby(store);
+        app.MapHub<ChatHub>("/chatHub");
         return app;
     }
 }

@@ -16,6 +16,9 @@ public class User
     public double Latitude { get; set; }
     public double Longitude { get; set; }
     [JsonIgnore] public DateTime? LastSeen { get; set; }
+    /// <summary>The address the user's last heartbeat came from; the nearby search finds its requester by it.</summary>
+    [JsonIgnore] public string? LastIp { get; set; }
+    [JsonIgnore] public bool IsLooking { get; set; }
     /// <summary>Online while a heartbeat came in the last two minutes (the app sends one a minute).</summary>
     public bool IsLoggedIn => LastSeen > DateTime.UtcNow.AddMinutes(-2);
 }
@@ -91,6 +94,10 @@ public class Store
     /// <summary>Uploaded files by key; a key is issued by a presign before its upload.</summary>
     public Dictionary<string, MediaFile?> Media { get; } = new();
 
+    /// <summary>Tools each address last sent to the nearby-search server.</summary>
+    public Dictionary<string, List<string>> Tools { get; } = new();
+    public List<(string MyId, string OpponentId)> Kicks { get; } = new();
+
     public int NextId() => Interlocked.Increment(ref _nextId);
 
     public User? FindUser(int id) => Users.FirstOrDefault(u => u.Id == id);
@@ -101,6 +108,17 @@ public class Store
         Users.Add(user);
         return user;
     }
+
+    /// <summary>Compares phone numbers by digits, a leading 0 read as South Africa's 27.</summary>
+    public static string PhoneKey(string? phone)
+    {
+        var digits = new string((phone ?? "").Where(char.IsDigit).ToArray());
+        return digits.StartsWith('0') ? "27" + digits[1..] : digits;
+    }
+
+    public User? FindByEmailOrPhone(string? email, string? phone)
+        => Users.FirstOrDefault(u => (!string.IsNullOrWhiteSpace(email) && string.Equals(u.Email, email.Trim(), StringComparison.OrdinalIgnoreCase))
+            || (PhoneKey(phone).Length > 0 && PhoneKey(u.PhoneNumber) == PhoneKey(phone)));
 
     public bool Blocked(int userId, int otherId) => Blocks.Contains(new Block(userId, otherId));
 

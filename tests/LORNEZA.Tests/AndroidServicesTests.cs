@@ -36,7 +36,7 @@ public class AndroidServicesTests
         var playing = audio.PlayRecordingAsync(note);
         Assert.True(audio.IsPlaying);
         await playing.WaitAsync(TimeSpan.FromSeconds(5));
-        Assert.False(audio.IsPlaying);
+        await TestHost.Until(() => !audio.IsPlaying);
 
         var longNote = NewPath(".m4a");
         StandInMedia.Recording(TimeSpan.FromMinutes(1), 0, 0, 8).Write(longNote);

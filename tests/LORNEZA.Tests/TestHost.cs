@@ -22,6 +22,7 @@ public static class TestHost
         Url = app.Urls.First();
         Environment.SetEnvironmentVariable("LORNEZA_API_URL", Url);
         Environment.SetEnvironmentVariable("LORNEZA_CHAT_API_URL", Url);
+        Environment.SetEnvironmentVariable("LORNEZA_NEARBY_URL", Url);
         Phone.Start();
     }
 

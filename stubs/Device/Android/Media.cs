@@ -107,16 +107,15 @@ public class MediaPlayer
     {
         var media = _media;
         var playing = _playing = new CancellationTokenSource();
+        // Android delivers the player's events on its looper, after Start has returned; they come
+        // no sooner than 50 ms here.
+        var length = TimeSpan.FromMicroseconds(Math.Max(media?.DurationUs ?? 0, 50_000));
         _ = Task.Run(async () =>
         {
-            if (media == null)
-            {
-                Error?.Invoke(this, new ErrorEventArgs { What = MediaError.Unknown });
-                return;
-            }
-            try { await Task.Delay(TimeSpan.FromMicroseconds(media.DurationUs), playing.Token); }
+            try { await Task.Delay(media == null ? TimeSpan.FromMilliseconds(50) : length, playing.Token); }
             catch (TaskCanceledException) { return; }
-            Completion?.Invoke(this, EventArgs.Empty);
+            if (media == null) Error?.Invoke(this, new ErrorEventArgs { What = MediaError.Unknown });
+            else Completion?.Invoke(this, EventArgs.Empty);
         });
     }
 

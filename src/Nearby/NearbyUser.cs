@@ -1,0 +1,16 @@
+namespace LORNEZA
+{
+    /// <summary>
+    /// One result of the nearby search. Distance is in kilometres, Hours since the user was last
+    /// seen, and Status 1 while they are online.
+    /// </summary>
+    public class NearbyUser
+    {
+        public int UserId { get; set; }
+        public string Name { get; set; } = string.Empty;
+        public double Distance { get; set; }
+        public double Hours { get; set; }
+        public double Status { get; set; }
+        public string FormattedDistance { get; set; } = string.Empty;
+    }
+}
