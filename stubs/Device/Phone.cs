@@ -34,8 +34,19 @@ public static class Phone
         SetDefault(typeof(Geolocation), "SetDefault", new DeviceGeolocation());
     }
 
+    /// <summary>The screen showing the window of the activity launched last.</summary>
+    public static Screen Screen { get; internal set; } = null!;
+
+    /// <summary>Android creating the application: its OnCreate runs.</summary>
+    public static void Launch(MauiApplication application) => application.OnCreate();
+
     /// <summary>Android creating an activity: it becomes the current one and its OnCreate runs.</summary>
     public static void Launch(Android.App.Activity activity) => activity.PerformCreate();
+
+    /// <summary>The person leaves the app for another (the window stops) or comes back to it (it resumes).</summary>
+    public static void SendToBackground() => ((IWindow)Screen.Window).Stopped();
+
+    public static void BringToForeground() => ((IWindow)Screen.Window).Resumed();
 
     /// <summary>Essentials keeps its implementation setters internal; the host calls them.</summary>
     internal static void SetDefault(Type essentials, string setter, object implementation)

@@ -353,7 +353,8 @@ public class Screen
 
     /// <summary>
     /// Runs one typed command: tap N, type N text, pick N item, toggle N, slide N value, swipe N [back],
-    /// back, answer [text], location LAT LON, camera SECONDS|cancel. Returns what went wrong, or null.
+    /// back, answer [text], location LAT LON, camera SECONDS|cancel, background, foreground. Returns
+    /// what went wrong, or null.
     /// </summary>
     public async Task<string?> Run(string line)
     {
@@ -379,6 +380,8 @@ public class Screen
                 case "location":
                     Phone.Location = new Microsoft.Maui.Devices.Sensors.Location(double.Parse(words[1]), double.Parse(Rest()));
                     break;
+                case "background": Phone.SendToBackground(); break;
+                case "foreground": Phone.BringToForeground(); break;
                 case "camera":
                     if (words[1] == "cancel") Camera.CancelNext = true;
                     else Camera.NextRecordingSeconds = N();

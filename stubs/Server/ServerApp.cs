@@ -16,6 +16,7 @@ public static class ServerApp
         app.MapChats(store);
         app.MapMedia(store);
         app.MapUsers(store);
+        app.MapAccounts(store);
         app.MapNearby(store);
         app.MapHub<ChatHub>("/chatHub");
         return app;

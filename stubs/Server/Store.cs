@@ -19,6 +19,10 @@ public class User
     /// <summary>The address the user's last heartbeat came from; the nearby search finds its requester by it.</summary>
     [JsonIgnore] public string? LastIp { get; set; }
     [JsonIgnore] public bool IsLooking { get; set; }
+    public bool IsSuspended { get; set; }
+    public string? SuspendReason { get; set; }
+    public DateTime? DeletionScheduledFor { get; set; }
+    public string? DeletionStatus { get; set; }
     /// <summary>Online while a heartbeat came in the last two minutes (the app sends one a minute).</summary>
     public bool IsLoggedIn => LastSeen > DateTime.UtcNow.AddMinutes(-2);
 }
@@ -80,6 +84,9 @@ public class Message
 
 public record MediaFile(string ContentType, byte[] Data);
 
+/// <summary>A message the server "sent" by email or SMS.</summary>
+public record OutboxMessage(DateTime At, string Channel, string To, string Text);
+
 public class Store
 {
     private int _nextId;
@@ -93,6 +100,11 @@ public class Store
     public List<Message> Messages { get; } = new();
     /// <summary>Uploaded files by key; a key is issued by a presign before its upload.</summary>
     public Dictionary<string, MediaFile?> Media { get; } = new();
+
+    public List<OutboxMessage> Outbox { get; } = new();
+    /// <summary>The last code sent to each email or phone (by CodeKey), and each user's pending deletion code.</summary>
+    public Dictionary<string, string> Codes { get; } = new();
+    public Dictionary<int, string> DeletionCodes { get; } = new();
 
     /// <summary>Tools each address last sent to the nearby-search server.</summary>
     public Dictionary<string, List<string>> Tools { get; } = new();
@@ -115,6 +127,11 @@ public class Store
         var digits = new string((phone ?? "").Where(char.IsDigit).ToArray());
         return digits.StartsWith('0') ? "27" + digits[1..] : digits;
     }
+
+    /// <summary>Emails by their lower case, phone numbers by PhoneKey.</summary>
+    public static string CodeKey(string identifier) => identifier.Contains('@') ? identifier.Trim().ToLowerInvariant() : PhoneKey(identifier);
+
+    public void Send(string channel, string to, string text) => Outbox.Add(new OutboxMessage(DateTime.UtcNow, channel, to, text));
 
     public User? FindByEmailOrPhone(string? email, string? phone)
         => Users.FirstOrDefault(u => (!string.IsNullOrWhiteSpace(email) && string.Equals(u.Email, email.Trim(), StringComparison.OrdinalIgnoreCase))

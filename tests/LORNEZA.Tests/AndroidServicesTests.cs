@@ -55,7 +55,7 @@ public class AndroidServicesTests
     [Fact]
     public async Task Video_capture_returns_the_copied_camera_video_or_null_when_cancelled()
     {
-        Phone.Launch(new MainActivity());
+        TestHost.Launch();
         var capture = new VideoCaptureService();
 
         Camera.NextRecordingSeconds = 90;

@@ -9,17 +9,13 @@ public class ContactsTests
 {
     private readonly ApiChatsService _chats = new();
 
-    private class ShowApp(Page page) : Application
-    {
-        protected override Window CreateWindow(IActivationState activationState) => new(new NavigationPage(page));
-    }
 
-    private static Screen Show(Page page) => new((Window)((IApplication)new ShowApp(page)).CreateWindow(null));
-
-    private static Screen OpenContacts(User me)
+    private static async Task<Screen> OpenContacts(User me)
     {
-        Preferences.Set("LoggedInUsersId", me.Id);
-        return Show(new Contacts(new ApiUsersService(), new ApiChatsService()));
+        var screen = await TestHost.LogIn(me);
+        screen.Tap("Contacts");
+        await screen.WaitForPage<Contacts>();
+        return screen;
     }
 
     private async Task<User> ContactOf(User me, string name)
@@ -37,14 +33,15 @@ public class ContactsTests
         await ContactOf(me, "Sipho");
         await ContactOf(me, "Zanele");
 
-        var screen = OpenContacts(me);
+        var screen = await OpenContacts(me);
         await screen.WaitForText("Zanele");
         Assert.Contains("Sipho", screen.Render());
         Assert.DoesNotContain(me.Name, screen.Render());
 
         Preferences.Set("LoggedInUsersId", 0);
-        var dialog = await Show(new Contacts(new ApiUsersService(), new ApiChatsService())).WaitForDialog();
-        Assert.Equal("No logged-in user found.", dialog.Message);
+        await screen.Back();
+        screen.Tap("Contacts");
+        Assert.Equal("No logged-in user found.", (await screen.WaitForDialog()).Message);
     }
 
     [Fact]
@@ -55,7 +52,7 @@ public class ContactsTests
         var chat = await _chats.GetOrCreateChatBetweenUsersAsync(friend.Id, me.Id);
         await _chats.SaveChatMessageAsync(new() { ChatId = chat.ChatId, FromUserId = friend.Id, ToUserId = me.Id, Content = "howzit" });
 
-        var screen = OpenContacts(me);
+        var screen = await OpenContacts(me);
         await screen.WaitForText("Sipho");
         screen.Tap("Sipho");
         await screen.WaitForPage<ChatPage>();
@@ -74,7 +71,7 @@ public class ContactsTests
         var me = TestHost.NewUser();
         var first = await ContactOf(me, "Anele");
         var second = await ContactOf(me, "Bongani");
-        var screen = OpenContacts(me);
+        var screen = await OpenContacts(me);
         await screen.WaitForText("Bongani");
 
         screen.Tap("Remove");
@@ -103,7 +100,7 @@ public class ContactsTests
         var pest = TestHost.NewUser("Pieter");
         await _chats.SendInviteAsync(asker.Id, me.Id);
         await _chats.SendInviteAsync(pest.Id, me.Id);
-        var screen = OpenContacts(me);
+        var screen = await OpenContacts(me);
         await screen.WaitForText("No contacts yet.");
 
         async Task Option(string choice)

@@ -6,12 +6,6 @@ namespace LORNEZA.Tests;
 
 public class NearbySearchTests
 {
-    private class ShowApp(Page page) : Application
-    {
-        protected override Window CreateWindow(IActivationState activationState) => new(new NavigationPage(page));
-    }
-
-    private static Screen Show(Page page) => new((Window)((IApplication)new ShowApp(page)).CreateWindow(null));
 
     private static User At(string name, double latitude, double longitude, double hoursAgo, string ip)
     {
@@ -23,6 +17,18 @@ public class NearbySearchTests
         return user;
     }
 
+    private static async Task<Screen> OpenSearch(User me, DistanceUnit? saved = null)
+    {
+        var screen = await TestHost.LogIn(me);
+        if (saved is { } unit) SettingsService.DistanceUnit = unit;
+        screen.Tap("Contacts");
+        await screen.WaitForPage<Contacts>();
+        screen.Tap("Options");
+        (await screen.WaitForDialog()).Answer("Search Contact");
+        await screen.WaitForPage<SearchContactsPage>();
+        return screen;
+    }
+
     [Fact]
     public async Task Search_lists_users_within_the_picked_distance_in_its_unit_and_invites_through_the_hub()
     {
@@ -30,10 +36,7 @@ public class NearbySearchTests
         At("Mid", -33.98, 18.46, 3, "198.51.100.8");
         At("Far", -34.20, 18.42, 0, "198.51.100.9");
         var me = At("Searcher", -33.9249, 18.4241, 0, "127.0.0.1");
-        Preferences.Set("LoggedInUsersId", me.Id);
-        Preferences.Remove("DistanceUnit");
-
-        var screen = Show(new SearchContactsPage(new Users { Id = me.Id }));
+        var screen = await OpenSearch(me);
         await screen.WaitForText("2 found");
         var shown = screen.Render();
         Assert.True(shown.IndexOf("Near Nkosi") < shown.IndexOf("Mid Nkosi"));
@@ -48,8 +51,12 @@ public class NearbySearchTests
 
         screen.Tap(screen.Find("Invite", "Near Nkosi"));
         await screen.WaitForText("Invited");
-        Preferences.Set("LoggedInUsersId", near.Id);
-        await Show(new ChatRequestsPage()).WaitForText("Searcher Nkosi");
+        screen = await TestHost.LogIn(near);
+        screen.Tap("Contacts");
+        await screen.WaitForPage<Contacts>();
+        screen.Tap("Options");
+        (await screen.WaitForDialog()).Answer("Requests");
+        await screen.WaitForText("Searcher Nkosi");
     }
 
     [Fact]
@@ -57,16 +64,15 @@ public class NearbySearchTests
     {
         var me = At("Seeker", -29.8587, 31.0218, 0, "127.0.0.1");
         At("Nearby", -29.835, 31.02, 0, "198.51.100.7");
-        Preferences.Set("LoggedInUsersId", me.Id);
-
-        SettingsService.DistanceUnit = DistanceUnit.Miles;
-        var screen = Show(new SearchContactsPage(new Users { Id = me.Id }));
+        var screen = await OpenSearch(me, DistanceUnit.Miles);
         await screen.WaitForText("1 found");
         Assert.Contains("Select Distance: 5 miles ▾ (1 mile | 3 miles | 5 miles | 10 miles | 20 miles | 50 miles)", screen.Render());
         Assert.Contains("1.6 miles", screen.Render());
 
+        await screen.Back();
         SettingsService.DistanceUnit = DistanceUnit.Turtle;
-        screen = Show(new SearchContactsPage(new Users { Id = me.Id }));
+        screen.Tap("Options");
+        (await screen.WaitForDialog()).Answer("Search Contact");
         await screen.WaitForText("Please select a distance first before searching nearby.");
         Assert.Contains("Select Distance: - ▾ ()", screen.Render());
         Assert.Contains("0 found", screen.Render());

@@ -1,3 +1,6 @@
+using System.Text.RegularExpressions;
+using Android.Runtime;
+using LORNEZA.Platforms.Android;
 using Stubs.Device;
 using Stubs.Server;
 using Xunit;
@@ -37,6 +40,32 @@ public static class TestHost
             var n = Store.NextId();
             return Store.AddUser(name, surname, $"{name.ToLower()}{n}@mail.example", $"+2782{n:D7}", "secret1");
         }
+    }
+
+    /// <summary>Starts the app as Android does, on a new phone unless told to keep the last one.</summary>
+    public static Screen Launch(bool newPhone = true)
+    {
+        if (newPhone) Phone.Start();
+        Phone.Launch(new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
+        Phone.Launch(new MainActivity());
+        return Phone.Screen;
+    }
+
+    /// <summary>Starts the app and logs the user in, as a person does, up to Home.</summary>
+    public static async Task<Screen> LogIn(User user, bool newPhone = true)
+    {
+        var screen = Launch(newPhone);
+        screen.Type("Email or Phone Number", user.Email);
+        screen.Type("Password", user.Password);
+        screen.Tap("Log In");
+        await screen.WaitForPage<Home>();
+        return screen;
+    }
+
+    /// <summary>The code in the last message the server sent to this address.</summary>
+    public static string LastCode(string to)
+    {
+        lock (Store) return Regex.Match(Store.Outbox.Last(m => m.To == to).Text, @"\d{6}").Value;
     }
 
     /// <summary>Waits for a condition that background work makes true.</summary>

@@ -1,7 +1,8 @@
-// Stand-ins for MAUI's Android host classes: the application that builds the MauiApp and the
-// activity that shows its window.
+// Stand-ins for MAUI's Android host classes: the application that builds the MauiApp when Android
+// creates it, and the activity that opens the app's window and puts it on the phone's screen.
 using Android.OS;
 using Android.Runtime;
+using Stubs.Device;
 
 namespace Microsoft.Maui;
 
@@ -9,12 +10,33 @@ public abstract class MauiApplication
 {
     protected MauiApplication(IntPtr handle, JniHandleOwnership ownership) { }
 
+    public static MauiApplication Current { get; private set; } = null!;
+
+    public IServiceProvider Services { get; private set; } = null!;
+
+    public IApplication Application { get; private set; } = null!;
+
     protected abstract MauiApp CreateMauiApp();
+
+    public virtual void OnCreate()
+    {
+        var app = CreateMauiApp();
+        Current = this;
+        Services = app.Services;
+        Application = app.Services.GetRequiredService<IApplication>();
+    }
 }
 
 public class MauiAppCompatActivity : Android.App.Activity
 {
-    protected override void OnCreate(Bundle? savedInstanceState) => base.OnCreate(savedInstanceState);
+    protected override void OnCreate(Bundle? savedInstanceState)
+    {
+        base.OnCreate(savedInstanceState);
+        var window = (Window)MauiApplication.Current.Application.CreateWindow(null);
+        ((IWindow)window).Created();
+        ((IWindow)window).Activated();
+        Phone.Screen = new Screen(window);
+    }
 
     protected override void OnActivityResult(int requestCode, Android.App.Result resultCode, Android.Content.Intent? data)
         => base.OnActivityResult(requestCode, resultCode, data);

@@ -1,0 +1,30 @@
+using LORNEZA.Helpers;
+
+namespace LORNEZA;
+
+/// <summary>
+/// The signed-in user's hub, opened after login.
+/// </summary>
+public partial class Home : ContentPage
+{
+    private readonly Users _user;
+
+    public Home(Users user)
+    {
+        InitializeComponent();
+        _user = user;
+        WelcomeLabel.Text = $"Hey, {user.Name}";
+    }
+
+    private async void OnContactsClicked(object sender, EventArgs e)
+        => await Navigation.PushAsync(ServiceHelper.GetService<Contacts>());
+
+    private async void OnWalletClicked(object sender, EventArgs e)
+        => await Navigation.PushAsync(new Wallet());
+
+    private async void OnProfileClicked(object sender, EventArgs e)
+        => await Navigation.PushAsync(new ProfilePage(_user));
+
+    private async void OnDeleteAccountClicked(object sender, EventArgs e)
+        => await Navigation.PushAsync(new DeleteAccountPage());
+}

@@ -1,0 +1,126 @@
+// Stand-in for the backend's account API: registration, login with status, verification codes sent to
+// the outbox (a person reads it at /outbox), password reset, account deletion and restore.
+using System.Text;
+
+namespace Stubs.Server;
+
+public static class AccountsApi
+{
+    public record Register(string Name, string Surname, string Email, string PhoneNumber, string Password);
+    public record Login(string Email, string Password);
+    public record EmailCode(string Email, string Code);
+    public record SmsCode(string Phone, string Code);
+    public record PasswordRequest(string Password);
+    public record CodeRequest(string Code);
+    public record Reset(string Identifier, string Password);
+
+    public static void MapAccounts(this WebApplication app, Store store)
+    {
+        app.MapPost("/api/users/register", (Register req) =>
+        {
+            lock (store)
+            {
+                if (store.FindByEmailOrPhone(req.Email, null) != null)
+                    return Results.Conflict(new { error = "An account with this email already exists." });
+                if (store.FindByEmailOrPhone(null, req.PhoneNumber) != null)
+                    return Results.Conflict(new { error = "An account with this phone number already exists." });
+                return Results.Ok(store.AddUser(req.Name, req.Surname, req.Email, req.PhoneNumber, req.Password));
+            }
+        });
+
+        app.MapPost("/api/users/login", (Login req) =>
+        {
+            lock (store)
+            {
+                var user = store.FindByEmailOrPhone(req.Email, req.Email);
+                if (user == null || user.Password != req.Password)
+                    return Results.Json(new { success = false, reason = "Invalid email or password." }, statusCode: 401);
+                if (user.IsSuspended)
+                    return Results.Json(new { success = false, suspended = true, userId = user.Id, reason = user.SuspendReason }, statusCode: 403);
+                if (user.DeletionScheduledFor != null)
+                    return Results.Json(new { success = false, pendingDeletion = true, userId = user.Id, scheduledFor = user.DeletionScheduledFor }, statusCode: 403);
+                return Results.Ok(new { success = true, userId = user.Id, user });
+            }
+        });
+
+        app.MapPost("/api/users/verification/email", (EmailCode req) => SendCode(store, "email", req.Email, req.Code));
+        app.MapPost("/api/users/verification/sms", (SmsCode req) => SendCode(store, "sms", req.Phone, req.Code));
+
+        app.MapPost("/api/users/verification/verify", (EmailCode req) =>
+        {
+            lock (store) return Results.Ok(store.Codes.TryGetValue(Store.CodeKey(req.Email), out var code) && code == req.Code?.Trim());
+        });
+
+        // Only for an identifier that was sent a code: the app checks the code before this step.
+        app.MapPost("/api/users/reset-password", (Reset req) =>
+        {
+            lock (store)
+            {
+                var user = store.FindByEmailOrPhone(req.Identifier, req.Identifier);
+                if (user == null || string.IsNullOrWhiteSpace(req.Password)) return Results.BadRequest();
+                if (!store.Codes.Remove(Store.CodeKey(req.Identifier))) return Results.StatusCode(StatusCodes.Status403Forbidden);
+                user.Password = req.Password;
+                return Results.Ok();
+            }
+        });
+
+        app.MapPost("/api/users/{userId:int}/deletion/request", (int userId, PasswordRequest req) =>
+        {
+            lock (store)
+            {
+                var user = store.FindUser(userId);
+                if (user == null) return Results.Json(new { success = false, reason = "Account not found." }, statusCode: 404);
+                if (user.Password != req.Password) return Results.Json(new { success = false, reason = "Incorrect password." }, statusCode: 401);
+                var code = Random.Shared.Next(100000, 1000000).ToString();
+                store.DeletionCodes[userId] = code;
+                store.Send("email", user.Email, $"Your account deletion code is {code}");
+                return Results.Ok(new { success = true, email = user.Email });
+            }
+        });
+
+        app.MapPost("/api/users/{userId:int}/deletion/confirm", (int userId, CodeRequest req) =>
+        {
+            lock (store)
+            {
+                var user = store.FindUser(userId);
+                if (user == null || !store.DeletionCodes.TryGetValue(userId, out var code) || code != req.Code)
+                    return Results.Json(new { success = false, reason = "That code is not right. Check your email and try again." }, statusCode: 400);
+                store.DeletionCodes.Remove(userId);
+                user.DeletionScheduledFor = DateTime.UtcNow.Date.AddDays(90);
+                user.DeletionStatus = "pending";
+                return Results.Ok(new { success = true, scheduledFor = user.DeletionScheduledFor });
+            }
+        });
+
+        app.MapPost("/api/users/{userId:int}/restore", (int userId) =>
+        {
+            lock (store)
+            {
+                var user = store.FindUser(userId);
+                if (user?.DeletionScheduledFor == null) return Results.NotFound();
+                user.DeletionScheduledFor = null;
+                user.DeletionStatus = null;
+                return Results.Ok();
+            }
+        });
+
+        app.MapGet("/outbox", () =>
+        {
+            var text = new StringBuilder();
+            lock (store)
+                foreach (var m in store.Outbox) text.AppendLine($"{m.At:yyyy-MM-dd HH:mm:ss} {m.Channel} to {m.To}: {m.Text}");
+            return Results.Text(text.ToString());
+        });
+    }
+
+    private static IResult SendCode(Store store, string channel, string to, string code)
+    {
+        if (string.IsNullOrWhiteSpace(to) || string.IsNullOrWhiteSpace(code)) return Results.BadRequest();
+        lock (store)
+        {
+            store.Codes[Store.CodeKey(to)] = code;
+            store.Send(channel, to, $"Your LORNEZA verification code is {code}");
+        }
+        return Results.Ok();
+    }
+}
