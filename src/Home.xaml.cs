@@ -1,4 +1,6 @@
+using CommunityToolkit.Maui.Views;
 using LORNEZA.Helpers;
+using LORNEZA.Popups;
 
 namespace LORNEZA;
 
@@ -14,6 +16,18 @@ public partial class Home : ContentPage
         InitializeComponent();
         _user = user;
         WelcomeLabel.Text = $"Hey, {user.Name}";
+    }
+
+    /// <summary>Search opens the video feed.</summary>
+    private void OnOptionsClicked(object sender, EventArgs e)
+    {
+        var options = new OptionsPopup();
+        options.SearchCommand = new Command(async () =>
+        {
+            options.Close();
+            await Navigation.PushAsync(new VideoFilterPage());
+        });
+        this.ShowPopup(options);
     }
 
     private async void OnContactsClicked(object sender, EventArgs e)

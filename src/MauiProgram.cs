@@ -18,6 +18,7 @@ public static class MauiProgram
 		builder.Services.AddSingleton<ApiUsersService>();
 		builder.Services.AddSingleton<ApiChatsService>();
 		builder.Services.AddSingleton<ApiCommentsService>();
+		builder.Services.AddSingleton<ApiVideosService>();
 		builder.Services.AddSingleton<HeartbeatService>();
 		builder.Services.AddSingleton<VideoCacheService>();
 		builder.Services.AddSingleton<VideoPrefetchService>();

@@ -1,12 +1,14 @@
-using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
 using LORNEZA.Converters;
+using LORNEZA.Helpers;
 using LORNEZA.Models;
+using LORNEZA.Services;
 using LORNEZA.ViewModels;
 
 namespace LORNEZA;
@@ -18,9 +20,91 @@ public partial class VideoFilterPage : ContentPage
     private CarouselView VideoCarousel;
     private Picker DistancePicker;
 
+    private readonly VideoPrefetchService _prefetch = ServiceHelper.GetService<VideoPrefetchService>();
+    private bool _following;
+
     public VideoFilterPage()
     {
         InitializeComponent();
+
+        // The item template finds the page's binding context through this name.
+        var names = new NameScope();
+        NameScope.SetNameScope(this, names);
+        ((INameScope)names).RegisterName(nameof(VideoFilterPageContent), VideoFilterPageContent);
+
+        var vm = new VideoFilterViewModel();
+        vm.ActiveVideoModel.Player = GlobalPlayer;
+        vm.SelectedDistance = DistancePicker.SelectedItem as string;
+        DistancePicker.SelectedIndexChanged += (s, e) => vm.SelectedDistance = DistancePicker.SelectedItem as string;
+        vm.PropertyChanged += (s, e) =>
+        {
+            if (e.PropertyName == nameof(VideoFilterViewModel.CurrentVideo)) PlayCurrent(vm);
+        };
+        GlobalPlayer.MediaOpened += (s, e) => { if (vm.CurrentVideo != null) vm.CurrentVideo.IsLoading = false; };
+        GlobalPlayer.MediaFailed += (s, e) =>
+        {
+            if (vm.CurrentVideo == null) return;
+            vm.CurrentVideo.IsLoading = false;
+            vm.CurrentVideo.ErrorMessage = "This video can't be played right now.";
+            vm.CurrentVideo.HasError = true;
+        };
+        Appearing += (s, e) => FollowPlayer(vm);
+        Disappearing += (s, e) => _following = false;
+        BindingContext = vm;
+        _ = vm.LoadAsync();
+    }
+
+    /// <summary>
+    /// Plays the current video, from the prefetch cache when it is there, and prefetches the next
+    /// two.
+    /// </summary>
+    private void PlayCurrent(VideoFilterViewModel vm)
+    {
+        var video = vm.CurrentVideo;
+        if (video == null)
+        {
+            GlobalPlayer.Stop();
+            return;
+        }
+        GlobalPlayer.Source = _prefetch.GetLocalPathIfCached(video.VideoUrl) ?? video.VideoUrl;
+        GlobalPlayer.Play();
+
+        var next = vm.DisplayVideolist.SkipWhile(v => v != video).Skip(1).Take(2).Select(v => v.VideoUrl).ToList();
+        _prefetch.CancelAllExcept(next);
+        foreach (var url in next)
+            _prefetch.PrefetchInBackground(url);
+    }
+
+    /// <summary>The seek bar and time label follow the player while the page is shown.</summary>
+    private void FollowPlayer(VideoFilterViewModel vm)
+    {
+        if (_following) return;
+        _following = true;
+        Dispatcher.StartTimer(TimeSpan.FromMilliseconds(250), () =>
+        {
+            vm.ActiveVideoModel.Follow();
+            return _following;
+        });
+    }
+
+    private void SeekSlider_DragStarted(object? sender, EventArgs e)
+    {
+        if (BindingContext is VideoFilterViewModel vm) vm.ActiveVideoModel.IsSeeking = true;
+    }
+
+    private async void SeekSlider_DragCompleted(object? sender, EventArgs e)
+    {
+        if (BindingContext is VideoFilterViewModel vm) await vm.ActiveVideoModel.SeekAsync();
+    }
+
+    private async void OnBackClicked(object? sender, TappedEventArgs e)
+    {
+        await Navigation.PopAsync();
+    }
+
+    private sealed partial class DataTemplateScope
+    {
+        internal VideoFilterPage root = null!;
     }
 
     /// <summary>

@@ -136,8 +136,8 @@ public class Screen
         string? line = element switch
         {
             Label label => LabelText(label, text, pad),
-            Button button => $"{Handle(button)} [{button.Text}]",
-            ImageButton image => $"{Handle(image)} [image {Name(image) ?? image.Source?.ToString()}]",
+            Button button => $"{Handle(button)} [{Describe(button)}]",
+            ImageButton image => $"{Handle(image)} [{Describe(image)}]",
             Entry entry => $"{Handle(entry)} {entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}_",
             Editor editor => $"{Handle(editor)} {editor.Placeholder}: {editor.Text}_",
             Switch toggle => $"{Handle(toggle)} ({(toggle.IsToggled ? "on" : "off")})",
@@ -150,8 +150,8 @@ public class Screen
             MediaElement video => $"(video {video.Source}: {(video.IsPlaying ? "playing" : "paused")} {video.Position:m\\:ss} / {video.Duration:m\\:ss})",
             _ => null,
         };
-        if (line == null && element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-            line = Handle(view) + " ▸";
+        if (element is View view and not (Label or Button or ImageButton) && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+            line = Handle(view) + (line == null ? " ▸" : " " + line);
         if (line != null) text.AppendLine(pad + line);
         if (element is Label or Button or InputView or Picker) return;
         int inner = line != null ? depth + 1 : depth;
@@ -188,8 +188,12 @@ public class Screen
         foreach (var item in list) RenderElement(Realize(items, item), depth, text);
     }
 
+    private readonly HashSet<CarouselView> _scrolled = new();
+
     private void RenderCarousel(CarouselView carousel, int depth, StringBuilder text)
     {
+        // The platform scrolls a carousel when the app asks; here that moves its position.
+        if (_scrolled.Add(carousel)) carousel.ScrollToRequested += (_, e) => carousel.Position = e.Index;
         var list = carousel.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
         text.AppendLine($"{new string(' ', depth * 2)}{Handle(carousel)} item {(list.Count == 0 ? 0 : carousel.Position + 1)} of {list.Count} (swipe)");
         if (list.Count == 0)
@@ -253,9 +257,10 @@ public class Screen
     {
         Label label => label.FormattedText?.ToString() ?? label.Text ?? "",
         Span span => span.Text ?? "",
-        Button button => button.Text ?? "",
+        Button button => string.IsNullOrEmpty(button.Text) ? $"image {(button.ImageSource as FileImageSource)?.File}" : button.Text,
         ToolbarItem item => item.Text ?? "",
-        ImageButton image => image.Source?.ToString() ?? "",
+        ImageButton image => $"image {(image.Source as FileImageSource)?.File}",
+        Image image => $"image {(image.Source as FileImageSource)?.File}",
         _ => string.Join(" ", ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>()
             .Where(c => c is not VisualElement { IsVisible: false }).Select(Describe).Where(s => s.Length > 0)),
     };
@@ -319,7 +324,15 @@ public class Screen
         else throw new ArgumentException("Not a switch.");
     }
 
-    public void Slide(int handle, double value) => ((Slider)Find(handle)).Value = value;
+    public void Slide(int handle, double value) => Slide((Slider)Find(handle), value);
+
+    /// <summary>Drags the slider's thumb to the value and lets go.</summary>
+    public static void Slide(Slider slider, double value)
+    {
+        ((ISliderController)slider).SendDragStarted();
+        slider.Value = value;
+        ((ISliderController)slider).SendDragCompleted();
+    }
 
     /// <summary>Swipes a carousel to the next item, or back to the one before.</summary>
     public void Swipe(int handle, bool back = false) => Swipe((CarouselView)Find(handle), back);

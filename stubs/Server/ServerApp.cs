@@ -17,6 +17,7 @@ public static class ServerApp
         app.MapMedia(store);
         app.MapUsers(store);
         app.MapAccounts(store);
+        app.MapVideos(store);
         app.MapNearby(store);
         app.MapHub<ChatHub>("/chatHub");
         return app;

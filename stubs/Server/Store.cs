@@ -50,6 +50,25 @@ public class Invite
     public bool Accepted { get; set; }
 }
 
+public class Video
+{
+    public int Id { get; set; }
+    public int UsersId { get; set; }
+    public string VideoUrl { get; set; } = "";
+    public string ThumbnailUrl { get; set; } = "";
+    public string Title { get; set; } = "";
+    public string Caption { get; set; } = "";
+    public string CaptionColor { get; set; } = "#FFFFFF";
+    public string CaptionStyle { get; set; } = "plain";
+    public double CaptionFontSize { get; set; } = 16;
+    public double CaptionPositionX { get; set; } = 0.5;
+    public double CaptionPositionY { get; set; } = 0.8;
+    public double Latitude { get; set; }
+    public double Longitude { get; set; }
+    public DateTime UploadedAt { get; set; }
+    public HashSet<int> Likers { get; } = new();
+}
+
 public record Block(int UserId, int BlockedUserId);
 
 public record Report(int ReporterId, int ReportedUserId, int ChatId, string Reason, string? Notes);
@@ -92,6 +111,7 @@ public class Store
     private int _nextId;
 
     public List<User> Users { get; } = new();
+    public List<Video> Videos { get; } = new();
     public List<Comment> Comments { get; } = new();
     public List<Invite> Invites { get; } = new();
     public List<Block> Blocks { get; } = new();

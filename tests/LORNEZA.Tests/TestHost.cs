@@ -62,6 +62,25 @@ public static class TestHost
         return screen;
     }
 
+    /// <summary>A video of the given length the user uploaded, its file in the server's media store.</summary>
+    public static Video AddVideo(User owner, int seconds, double latitude = 0, double longitude = 0, string caption = "", int minutesAgo = 0)
+    {
+        var file = Path.GetTempFileName();
+        Camera.WriteVideo(file, seconds);
+        var key = Guid.NewGuid().ToString("N");
+        lock (Store)
+        {
+            Store.Media[key] = new MediaFile("video/mp4", File.ReadAllBytes(file));
+            var video = new Video
+            {
+                Id = Store.NextId(), UsersId = owner.Id, VideoUrl = $"{Url}/media/{key}/clip.mp4", Title = caption, Caption = caption,
+                Latitude = latitude, Longitude = longitude, UploadedAt = DateTime.UtcNow.AddMinutes(-minutesAgo)
+            };
+            Store.Videos.Add(video);
+            return video;
+        }
+    }
+
     /// <summary>The code in the last message the server sent to this address.</summary>
     public static string LastCode(string to)
     {

@@ -24,6 +24,16 @@ public abstract class MauiApplication
         Current = this;
         Services = app.Services;
         Application = app.Services.GetRequiredService<IApplication>();
+        Application.Handler = new ApplicationHandler(app.Services);
+    }
+
+    /// <summary>The platform side of the application: the context MAUI finds its services in, animations among them.</summary>
+    private class ApplicationHandler : Microsoft.Maui.Handlers.ElementHandler<IApplication, object>
+    {
+        public ApplicationHandler(IServiceProvider services) : base(new PropertyMapper<IApplication>())
+            => SetMauiContext(new MauiContext(services));
+
+        protected override object CreatePlatformElement() => new();
     }
 }
 

@@ -20,6 +20,9 @@ public class MediaElement : View
     public TimeSpan Duration { get; private set; }
     public bool IsPlaying => _clock.IsRunning;
 
+    public event EventHandler? MediaOpened;
+    public event EventHandler? MediaFailed;
+
     public MediaSource? Source
     {
         get => _source;
@@ -79,11 +82,12 @@ public class MediaElement : View
             var media = StandInMedia.Read(path);
             if (!ReferenceEquals(source, _source)) return;
             Duration = TimeSpan.FromMicroseconds(media.DurationUs);
+            MediaOpened?.Invoke(this, EventArgs.Empty);
             if (ShouldAutoPlay) Play();
         }
         catch (Exception)
         {
-            // A source that cannot be read plays nothing.
+            if (ReferenceEquals(source, _source)) MediaFailed?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -1,0 +1,151 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Windows.Input;
+using LORNEZA.Helpers;
+using LORNEZA.Models;
+using LORNEZA.Services;
+
+namespace LORNEZA.ViewModels
+{
+    /// <summary>
+    /// What every list of videos shares: the player state, the in-page alert, the upload bar and
+    /// the item commands. Likes reach every open list through VideoEventBus.
+    /// </summary>
+    public abstract class VideoFeedViewModel : INotifyPropertyChanged
+    {
+        protected readonly ApiVideosService Videos = ServiceHelper.GetService<ApiVideosService>();
+        protected readonly VideoCacheService Cache = ServiceHelper.GetService<VideoCacheService>();
+
+        protected VideoFeedViewModel()
+        {
+            TogglePlayCommand = new Command<VideoItem>(TogglePlay);
+            LikeCommand = new Command<VideoItem>(async video => await ToggleLikeAsync(video));
+            OpenMapCommand = new Command<Location>(async location => await Map.Default.OpenAsync(location, new MapLaunchOptions()));
+            ProfileTappedCommand = new Command<VideoItem>(async video => await OpenProfileAsync(video));
+            VideoEventBus.LikeChanged += OnLikeChanged;
+        }
+
+        protected static int LoggedInUserId => Preferences.Get("LoggedInUsersId", 0);
+
+        /// <summary>The videos this list holds, shown or not.</summary>
+        protected abstract IEnumerable<VideoItem> Items { get; }
+
+        public ActiveVideoModel ActiveVideoModel { get; } = new();
+
+        public ICommand TogglePlayCommand { get; }
+        public ICommand LikeCommand { get; }
+        public ICommand OpenMapCommand { get; }
+        public ICommand ProfileTappedCommand { get; }
+
+        // ---------- in-page alert ----------
+
+        private TaskCompletionSource<bool>? _alert;
+
+        private bool _isAlertVisible;
+        public bool IsAlertVisible { get => _isAlertVisible; set => Set(ref _isAlertVisible, value); }
+
+        private string _alertTitle = string.Empty;
+        public string AlertTitle { get => _alertTitle; private set => Set(ref _alertTitle, value); }
+
+        private string _alertMessage = string.Empty;
+        public string AlertMessage { get => _alertMessage; private set => Set(ref _alertMessage, value); }
+
+        public string AlertOkText { get; } = "OK";
+        public string AlertCancelText { get; } = "Cancel";
+
+        private string _alertConfirmText = string.Empty;
+        public string AlertConfirmText { get => _alertConfirmText; private set => Set(ref _alertConfirmText, value); }
+
+        private bool _alertIsSingleButton = true;
+        public bool AlertIsSingleButton { get => _alertIsSingleButton; private set => Set(ref _alertIsSingleButton, value); }
+
+        /// <summary>Shows a message with one OK button; completes when it is dismissed.</summary>
+        public Task ShowAlert(string title, string message) => Ask(title, message, null);
+
+        /// <summary>Asks with Cancel and a confirm button; true when confirmed.</summary>
+        protected Task<bool> Confirm(string title, string message, string confirmText) => Ask(title, message, confirmText);
+
+        private Task<bool> Ask(string title, string message, string? confirmText)
+        {
+            _alert?.TrySetResult(false);
+            _alert = new TaskCompletionSource<bool>();
+            AlertTitle = title;
+            AlertMessage = message;
+            AlertConfirmText = confirmText ?? string.Empty;
+            AlertIsSingleButton = confirmText == null;
+            IsAlertVisible = true;
+            return _alert.Task;
+        }
+
+        public void OnAlertOk() => _alert?.TrySetResult(true);
+
+        public void OnAlertCancel() => _alert?.TrySetResult(false);
+
+        // ---------- upload bar ----------
+
+        private bool _isUploading;
+        public bool IsUploading { get => _isUploading; protected set => Set(ref _isUploading, value); }
+
+        private double _uploadProgress;
+        public double UploadProgress { get => _uploadProgress; protected set => Set(ref _uploadProgress, value); }
+
+        // ---------- item commands ----------
+
+        /// <summary>Pauses or resumes the page's player on this video; a paused video shows the pause badge.</summary>
+        private void TogglePlay(VideoItem? video)
+        {
+            var player = ActiveVideoModel.Player;
+            if (video == null || player == null) return;
+            video.IsPlaying = !video.IsPlaying;
+            video.IsPauseIconVisible = !video.IsPlaying;
+            if (video.IsPlaying) player.Play();
+            else player.Pause();
+        }
+
+        private async Task ToggleLikeAsync(VideoItem? video)
+        {
+            if (video == null) return;
+            bool like = !video.IsLiked;
+            var count = like
+                ? await Videos.LikeVideoAsync(video.Id, LoggedInUserId)
+                : await Videos.UnlikeVideoAsync(video.Id, LoggedInUserId);
+            if (count is not int likes)
+            {
+                await ShowAlert("Like failed", "Could not update the like. Please try again.");
+                return;
+            }
+            await Cache.UpdateLikeAsync(video.Id, like, likes);
+            VideoEventBus.PublishLikeChanged(video.Id, likes, like);
+        }
+
+        private void OnLikeChanged(int videoId, int likesCount, bool isLiked)
+        {
+            foreach (var video in Items.Where(v => v.Id == videoId))
+            {
+                video.IsLiked = isLiked;
+                video.LikesCount = likesCount;
+                video.LikeEmoji = isLiked ? "❤️" : "🤍";
+            }
+        }
+
+        private static async Task OpenProfileAsync(VideoItem? video)
+        {
+            if (video == null) return;
+            var user = await ServiceHelper.GetService<ApiUsersService>().GetUserByIdAsync(video.UsersId)
+                ?? new Users { Id = video.UsersId, Name = video.UserFirstName, Surname = video.UserLastName, ProfilePicture = video.ProfilePicturePath };
+            await Application.Current!.MainPage!.Navigation.PushAsync(new ProfilePage(user));
+        }
+
+        public event PropertyChangedEventHandler? PropertyChanged;
+
+        protected void OnPropertyChanged([CallerMemberName] string name = "")
+            => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+
+        protected void Set<T>(ref T field, T value, [CallerMemberName] string name = "")
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value)) return;
+            field = value;
+            OnPropertyChanged(name);
+        }
+    }
+}
