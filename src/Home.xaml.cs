@@ -18,15 +18,17 @@ public partial class Home : ContentPage
         WelcomeLabel.Text = $"Hey, {user.Name}";
     }
 
-    /// <summary>Search opens the video feed.</summary>
+    /// <summary>Search opens the video feed, My Uploads the user's own videos.</summary>
     private void OnOptionsClicked(object sender, EventArgs e)
     {
         var options = new OptionsPopup();
-        options.SearchCommand = new Command(async () =>
+        Command Open(Func<Page> page) => new(async () =>
         {
             options.Close();
-            await Navigation.PushAsync(new VideoFilterPage());
+            await Navigation.PushAsync(page());
         });
+        options.SearchCommand = Open(() => new VideoFilterPage());
+        options.MyUploadsCommand = Open(() => new MyVideosPage());
         this.ShowPopup(options);
     }
 

@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Collections.ObjectModel;
 using LORNEZA.Models;
 using LORNEZA.Converters;
+using LORNEZA.ViewModels;
 
 namespace LORNEZA;
 
@@ -20,6 +21,7 @@ public partial class MyVideosPage : ContentPage
 	public MyVideosPage()
     {
         InitializeComponent();
+        VideoCarousel.ItemTemplate = new DataTemplate(new MyVideosTemplateScope { root = this }.LoadDataTemplate);
         FilteredVideolist.Clear();
         foreach (var item in App.Current.Resources.MergedDictionaries ?? new List<ResourceDictionary>())
         {
@@ -33,6 +35,9 @@ public partial class MyVideosPage : ContentPage
         // The page binds to this view model, so XAML bindings like IsUploading and the alert
         // fields resolve against it, not against the page's own collections.
         var vm = new VideolistViewModel(_sharedHttpClient);
+        vm.ActiveVideoModel.Player = GlobalPlayer;
+        Appearing += (s, e) => FollowPlayer(vm);
+        Disappearing += (s, e) => _following = false;
         BindingContext = vm;
         vm.PropertyChanged += async (s, e) => 
         {
@@ -185,5 +190,67 @@ public partial class MyVideosPage : ContentPage
         {
             System.Diagnostics.Debug.WriteLine($"Error in InitializeData: {ex.Message}");
         }
+    }
+
+    private bool _following;
+
+    /// <summary>Plays the carousel's current video on the page's player.</summary>
+    private void OnVideoLoaded()
+    {
+        if (BindingContext is not VideolistViewModel vm || CurrentlyDisplayedVideo is not { } video) return;
+        vm.CurrentVideo = video;
+        GlobalPlayer.Source = video.VideoPath;
+        GlobalPlayer.Play();
+        _isPlaying = true;
+    }
+
+    private void VideoCarousel_PositionChanged(object sender, PositionChangedEventArgs e) => OnVideoLoaded();
+
+    /// <summary>The seek bar and time label follow the player while the page is shown.</summary>
+    private void FollowPlayer(VideolistViewModel vm)
+    {
+        if (_following) return;
+        _following = true;
+        Dispatcher.StartTimer(TimeSpan.FromMilliseconds(250), () =>
+        {
+            vm.ActiveVideoModel.Follow();
+            return _following;
+        });
+    }
+
+    private void SeekSlider_DragStarted(object? sender, EventArgs e)
+    {
+        if (BindingContext is VideolistViewModel vm) vm.ActiveVideoModel.IsSeeking = true;
+    }
+
+    private async void SeekSlider_DragCompleted(object? sender, EventArgs e)
+    {
+        if (BindingContext is VideolistViewModel vm) await vm.ActiveVideoModel.SeekAsync();
+    }
+
+    private async void OnBackClicked(object? sender, TappedEventArgs e)
+    {
+        await Navigation.PopAsync();
+    }
+
+    // Alert overlay: the view model's alert is answered here.
+
+    private void OnAlertOkTapped(object? sender, TappedEventArgs e) => AnswerAlert(true);
+
+    private void OnAlertConfirmTapped(object? sender, TappedEventArgs e) => AnswerAlert(true);
+
+    private void OnAlertCancelTapped(object? sender, TappedEventArgs e) => AnswerAlert(false);
+
+    private void AnswerAlert(bool ok)
+    {
+        if (BindingContext is not VideolistViewModel vm) return;
+        vm.IsAlertVisible = false;
+        if (ok) vm.OnAlertOk();
+        else vm.OnAlertCancel();
+    }
+
+    private sealed partial class MyVideosTemplateScope
+    {
+        internal MyVideosPage root = null!;
     }
 }

@@ -143,8 +143,15 @@ namespace LORNEZA.Models
         }
     }
 
+    /// <summary>The same video, under the name My Videos uses.</summary>
+    public class VideolistItem : VideoItem
+    {
+        /// <summary>What to play: the local file while it is there, else the video's URL.</summary>
+        public string VideoPath => !string.IsNullOrEmpty(FilePath) && File.Exists(FilePath) ? FilePath : VideoUrl;
+    }
+
     /// <summary>The same video, under the name the services and the cache use.</summary>
-    public class VideoModel : VideoItem
+    public class VideoModel : VideolistItem
     {
     }
 }

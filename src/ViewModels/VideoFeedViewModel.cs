@@ -8,12 +8,13 @@ using LORNEZA.Services;
 namespace LORNEZA.ViewModels
 {
     /// <summary>
-    /// What every list of videos shares: the player state, the in-page alert, the upload bar and
-    /// the item commands. Likes reach every open list through VideoEventBus.
+    /// What every list of videos shares: the current video and player state, the in-page alert, the
+    /// upload bar and the item commands. Likes, comment counts and new uploads reach every open list
+    /// through VideoEventBus.
     /// </summary>
     public abstract class VideoFeedViewModel : INotifyPropertyChanged
     {
-        protected readonly ApiVideosService Videos = ServiceHelper.GetService<ApiVideosService>();
+        protected ApiVideosService Videos { get; set; } = ServiceHelper.GetService<ApiVideosService>();
         protected readonly VideoCacheService Cache = ServiceHelper.GetService<VideoCacheService>();
 
         protected VideoFeedViewModel()
@@ -22,7 +23,11 @@ namespace LORNEZA.ViewModels
             LikeCommand = new Command<VideoItem>(async video => await ToggleLikeAsync(video));
             OpenMapCommand = new Command<Location>(async location => await Map.Default.OpenAsync(location, new MapLaunchOptions()));
             ProfileTappedCommand = new Command<VideoItem>(async video => await OpenProfileAsync(video));
+            CommentCommand = new Command<VideoItem>(async video => await Application.Current!.MainPage!.Navigation.PushAsync(new VideoPage(video)));
+            RecordVideoCommand = new Command(async () => await RecordAsync());
             VideoEventBus.LikeChanged += OnLikeChanged;
+            VideoEventBus.CommentCountChanged += OnCommentCountChanged;
+            VideoEventBus.NewVideoUploaded += async _ => await ReloadAsync();
         }
 
         protected static int LoggedInUserId => Preferences.Get("LoggedInUsersId", 0);
@@ -30,12 +35,32 @@ namespace LORNEZA.ViewModels
         /// <summary>The videos this list holds, shown or not.</summary>
         protected abstract IEnumerable<VideoItem> Items { get; }
 
+        /// <summary>Loads the list again, as after the user uploaded a video.</summary>
+        protected abstract Task ReloadAsync();
+
+        private VideoItem? _currentVideo;
+        /// <summary>The video on screen; it plays, the one before stops.</summary>
+        public VideoItem? CurrentVideo
+        {
+            get => _currentVideo;
+            set
+            {
+                if (_currentVideo == value) return;
+                if (_currentVideo != null) (_currentVideo.IsPlaying, _currentVideo.IsPauseIconVisible) = (false, false);
+                _currentVideo = value;
+                if (value != null) value.IsPlaying = true;
+                OnPropertyChanged();
+            }
+        }
+
         public ActiveVideoModel ActiveVideoModel { get; } = new();
 
         public ICommand TogglePlayCommand { get; }
         public ICommand LikeCommand { get; }
         public ICommand OpenMapCommand { get; }
         public ICommand ProfileTappedCommand { get; }
+        public ICommand CommentCommand { get; }
+        public ICommand RecordVideoCommand { get; }
 
         // ---------- in-page alert ----------
 
@@ -126,6 +151,35 @@ namespace LORNEZA.ViewModels
                 video.LikesCount = likesCount;
                 video.LikeEmoji = isLiked ? "❤️" : "🤍";
             }
+        }
+
+        private void OnCommentCountChanged(int videoId, int commentsCount)
+        {
+            foreach (var video in Items.Where(v => v.Id == videoId))
+                video.CommentsCount = commentsCount;
+        }
+
+        /// <summary>
+        /// Records with the camera (up to two minutes), trims to a minute with a thumbnail, asks for
+        /// a caption and uploads with the progress shown; every open list then reloads.
+        /// </summary>
+        private async Task RecordAsync()
+        {
+            var recorded = await ServiceHelper.GetService<IVideoCaptureService>().RecordVideoAsync(120);
+            if (recorded == null) return;
+
+            var (videoPath, thumbPath) = await ServiceHelper.GetService<VideoProcessingService>().ProcessAsync(recorded.FullPath);
+            var caption = await Application.Current!.MainPage!.DisplayPromptAsync("Caption", "Say something about your video.", "Post", "No caption", "Caption", 150);
+            var here = await Geolocation.Default.GetLastKnownLocationAsync();
+
+            UploadProgress = 0;
+            IsUploading = true;
+            var videoId = await Videos.UploadVideoAsync(LoggedInUserId, videoPath, thumbPath, new CaptionConfig { Text = caption ?? string.Empty },
+                here?.Latitude ?? 0, here?.Longitude ?? 0, new Progress<double>(sent => UploadProgress = sent));
+            IsUploading = false;
+
+            if (videoId is int id) VideoEventBus.PublishNewVideoUploaded(id);
+            else await ShowAlert("Upload Failed", "Your video could not be uploaded. Please try again.");
         }
 
         private static async Task OpenProfileAsync(VideoItem? video)

@@ -16,27 +16,14 @@ namespace LORNEZA.ViewModels
         private ObservableCollection<VideoItem> _displayVideolist = new();
         public ObservableCollection<VideoItem> DisplayVideolist { get => _displayVideolist; private set => Set(ref _displayVideolist, value); }
 
-        private VideoItem? _currentVideo;
-        /// <summary>The video on screen; it plays, the one before stops.</summary>
-        public VideoItem? CurrentVideo
-        {
-            get => _currentVideo;
-            set
-            {
-                if (_currentVideo == value) return;
-                if (_currentVideo != null) (_currentVideo.IsPlaying, _currentVideo.IsPauseIconVisible) = (false, false);
-                _currentVideo = value;
-                if (value != null) value.IsPlaying = true;
-                OnPropertyChanged();
-            }
-        }
-
         /// <summary>True while the feed is cut to a distance.</summary>
         private bool _isFilterDistanceUsed;
         public bool IsFilterDistanceUsed { get => _isFilterDistanceUsed; private set => Set(ref _isFilterDistanceUsed, value); }
 
         /// <summary>The distance picked on the page, such as "10 km".</summary>
         public string? SelectedDistance { get; set; }
+
+        protected override Task ReloadAsync() => LoadAsync();
 
         /// <summary>The cached feed at once, then the server's, which also replaces the cache.</summary>
         public async Task LoadAsync()

@@ -42,7 +42,7 @@ public class Screen
     private static readonly MethodInfo SendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!;
 
     private readonly List<Element> _handles = new();
-    private readonly Dictionary<(ItemsView, object), View> _items = new();
+    private readonly Dictionary<(ItemsView, object), (View View, DataTemplate? Template)> _items = new();
     private int _openedShown;
 
     public Window Window { get; }
@@ -62,7 +62,11 @@ public class Screen
         Func<Page, PromptArguments, Task<string>> prompt = (_, a) => Ask<string>("prompt", a.Title, a.Message, [a.Accept, a.Cancel], c => c == a.Cancel ? null! : c!);
         manager.GetType().GetField("_subscription", BindingFlags.Instance | BindingFlags.NonPublic)!
             .SetValue(manager, Activator.CreateInstance(subscriptionType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, [alert, sheet, prompt, noFallback], null));
-        window.DescendantAdded += (_, e) => Enable(e.Element as Page);
+        window.DescendantAdded += (_, e) =>
+        {
+            Enable(e.Element as Page);
+            if (e.Element is CarouselView carousel) Follow(carousel);
+        };
     }
 
     private Task<T> Ask<T>(string kind, string? title, string? message, IEnumerable<string?> buttons, Func<string?, T> result)
@@ -188,12 +192,28 @@ public class Screen
         foreach (var item in list) RenderElement(Realize(items, item), depth, text);
     }
 
-    private readonly HashSet<CarouselView> _scrolled = new();
+    /// <summary>
+    /// What the platform does for a carousel: its current item follows its items and position, and
+    /// the app's ScrollTo moves it.
+    /// </summary>
+    private static void Follow(CarouselView carousel)
+    {
+        void Sync()
+        {
+            var list = carousel.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            var item = list.Count == 0 ? null : list[Math.Clamp(carousel.Position, 0, list.Count - 1)];
+            if (!Equals(carousel.CurrentItem, item)) carousel.CurrentItem = item;
+        }
+        carousel.ScrollToRequested += (_, e) => carousel.Position = e.Index;
+        carousel.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName is nameof(ItemsView.ItemsSource) or nameof(CarouselView.Position)) Sync();
+        };
+        Sync();
+    }
 
     private void RenderCarousel(CarouselView carousel, int depth, StringBuilder text)
     {
-        // The platform scrolls a carousel when the app asks; here that moves its position.
-        if (_scrolled.Add(carousel)) carousel.ScrollToRequested += (_, e) => carousel.Position = e.Index;
         var list = carousel.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
         text.AppendLine($"{new string(' ', depth * 2)}{Handle(carousel)} item {(list.Count == 0 ? 0 : carousel.Position + 1)} of {list.Count} (swipe)");
         if (list.Count == 0)
@@ -207,16 +227,14 @@ public class Screen
     /// <summary>No handler realizes items here: the screen makes each item's view from the template.</summary>
     public View Realize(ItemsView items, object item)
     {
-        if (_items.TryGetValue((items, item), out var made) && made.BindingContext == item) return made;
+        if (_items.TryGetValue((items, item), out var made) && made.Template == items.ItemTemplate) return made.View;
         var template = items.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, items) : items.ItemTemplate;
         var view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
         view.Parent = items;
         view.BindingContext = item;
-        return _items[(items, item)] = view;
+        _items[(items, item)] = (view, items.ItemTemplate);
+        return view;
     }
-
-    /// <summary>Forgets the views made for items, so a changed template is used again.</summary>
-    public void ForgetItems() => _items.Clear();
 
     // ---------- input ----------
 
@@ -246,7 +264,7 @@ public class Screen
         bool InItem(Element e)
         {
             for (var p = e.Parent; p != null; p = p.Parent)
-                if (p is View v && _items.ContainsValue(v)) return Describe(v).Contains(inItemWith);
+                if (p is View v && _items.Values.Any(made => made.View == v)) return Describe(v).Contains(inItemWith);
             return false;
         }
         return _handles.FirstOrDefault(e => InItem(e) && Describe(e).Contains(text))

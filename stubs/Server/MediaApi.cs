@@ -40,9 +40,23 @@ public static class MediaApi
     /// <summary>Issues a new key: the URL to PUT the file to, and the URL it is served from after.</summary>
     public static (string UploadUrl, string PublicUrl) Presign(Store store, HttpRequest http, string fileName)
     {
-        var key = Guid.NewGuid().ToString("N");
+        var (key, uploadUrl, publicUrl) = NewKey(http, fileName);
         store.Media[key] = null;
+        return (uploadUrl, publicUrl);
+    }
+
+    /// <summary>Keeps a file the server received itself; the URL it is served from.</summary>
+    public static string Save(Store store, HttpRequest http, string fileName, MediaFile file)
+    {
+        var (key, _, publicUrl) = NewKey(http, fileName);
+        store.Media[key] = file;
+        return publicUrl;
+    }
+
+    private static (string Key, string UploadUrl, string PublicUrl) NewKey(HttpRequest http, string fileName)
+    {
+        var key = Guid.NewGuid().ToString("N");
         var origin = $"{http.Scheme}://{http.Host}";
-        return ($"{origin}/media/upload/{key}", $"{origin}/media/{key}/{Uri.EscapeDataString(Path.GetFileName(fileName))}");
+        return (key, $"{origin}/media/upload/{key}", $"{origin}/media/{key}/{Uri.EscapeDataString(Path.GetFileName(fileName))}");
     }
 }

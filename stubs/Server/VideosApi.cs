@@ -1,5 +1,5 @@
-// Stand-in for the backend's videos API: the feed, a user's videos, likes per user and likers; the
-// video files themselves are served from the media store.
+// Stand-in for the backend's videos API: the feed, a user's videos, upload (file, thumbnail, caption
+// styling, location) and delete, likes per user and likers; the files are served from the media store.
 namespace Stubs.Server;
 
 public static class VideosApi
@@ -15,6 +15,41 @@ public static class VideosApi
         {
             lock (store)
                 return Results.Ok(store.Videos.Where(v => v.UsersId == ownerId).OrderByDescending(v => v.UploadedAt).ThenByDescending(v => v.Id).Select(v => View(store, v, userId)).ToList());
+        });
+
+        app.MapPost("/api/videos/upload", async (HttpRequest http) =>
+        {
+            var form = await http.ReadFormAsync();
+            if (form.Files["video"] is not { } file || !int.TryParse(form["userId"], out var userId)) return Results.BadRequest();
+            double Number(string name, double fallback)
+                => double.TryParse(form[name], System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : fallback;
+            string Stored(IFormFile upload)
+            {
+                using var bytes = new MemoryStream();
+                upload.CopyTo(bytes);
+                return MediaApi.Save(store, http, upload.FileName, new MediaFile(upload.ContentType ?? "application/octet-stream", bytes.ToArray()));
+            }
+            lock (store)
+            {
+                if (store.FindUser(userId) == null) return Results.BadRequest();
+                var video = new Video
+                {
+                    Id = store.NextId(), UsersId = userId, VideoUrl = Stored(file),
+                    ThumbnailUrl = form.Files["thumbnail"] is { } thumb ? Stored(thumb) : "",
+                    Title = form["caption"].ToString(), Caption = form["caption"].ToString(),
+                    CaptionColor = form["captionColor"].FirstOrDefault() ?? "#FFFFFF", CaptionStyle = form["captionStyle"].FirstOrDefault() ?? "plain",
+                    CaptionFontSize = Number("captionFontSize", 16), CaptionPositionX = Number("captionPositionX", 0.5), CaptionPositionY = Number("captionPositionY", 0.8),
+                    Latitude = Number("latitude", 0), Longitude = Number("longitude", 0), UploadedAt = DateTime.UtcNow,
+                };
+                store.Videos.Add(video);
+                return Results.Ok(video.Id);
+            }
+        });
+
+        app.MapDelete("/api/videos/{videoId:int}", (int videoId, int userId) =>
+        {
+            lock (store)
+                return store.Videos.RemoveAll(v => v.Id == videoId && v.UsersId == userId) > 0 ? Results.Ok() : Results.NotFound();
         });
 
         app.MapPost("/api/videos/{videoId:int}/likes", (int videoId, int userId) => Like(store, videoId, userId, (v, u) => v.Likers.Add(u)));
