@@ -36,8 +36,8 @@ public partial class MyVideosPage : ContentPage
         // fields resolve against it, not against the page's own collections.
         var vm = new VideolistViewModel(_sharedHttpClient);
         vm.ActiveVideoModel.Player = GlobalPlayer;
-        Appearing += (s, e) => FollowPlayer(vm);
-        Disappearing += (s, e) => _following = false;
+        Appearing += (s, e) => vm.ActiveVideoModel.StartFollowing(Dispatcher);
+        Disappearing += (s, e) => vm.ActiveVideoModel.StopFollowing();
         BindingContext = vm;
         vm.PropertyChanged += async (s, e) => 
         {
@@ -192,8 +192,6 @@ public partial class MyVideosPage : ContentPage
         }
     }
 
-    private bool _following;
-
     /// <summary>Plays the carousel's current video on the page's player.</summary>
     private void OnVideoLoaded()
     {
@@ -205,18 +203,6 @@ public partial class MyVideosPage : ContentPage
     }
 
     private void VideoCarousel_PositionChanged(object sender, PositionChangedEventArgs e) => OnVideoLoaded();
-
-    /// <summary>The seek bar and time label follow the player while the page is shown.</summary>
-    private void FollowPlayer(VideolistViewModel vm)
-    {
-        if (_following) return;
-        _following = true;
-        Dispatcher.StartTimer(TimeSpan.FromMilliseconds(250), () =>
-        {
-            vm.ActiveVideoModel.Follow();
-            return _following;
-        });
-    }
 
     private void SeekSlider_DragStarted(object? sender, EventArgs e)
     {

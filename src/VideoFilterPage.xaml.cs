@@ -21,8 +21,6 @@ public partial class VideoFilterPage : ContentPage
     private Picker DistancePicker;
 
     private readonly VideoPrefetchService _prefetch = ServiceHelper.GetService<VideoPrefetchService>();
-    private bool _following;
-
     public VideoFilterPage()
     {
         InitializeComponent();
@@ -48,8 +46,8 @@ public partial class VideoFilterPage : ContentPage
             vm.CurrentVideo.ErrorMessage = "This video can't be played right now.";
             vm.CurrentVideo.HasError = true;
         };
-        Appearing += (s, e) => FollowPlayer(vm);
-        Disappearing += (s, e) => _following = false;
+        Appearing += (s, e) => vm.ActiveVideoModel.StartFollowing(Dispatcher);
+        Disappearing += (s, e) => vm.ActiveVideoModel.StopFollowing();
         BindingContext = vm;
         _ = vm.LoadAsync();
     }
@@ -73,18 +71,6 @@ public partial class VideoFilterPage : ContentPage
         _prefetch.CancelAllExcept(next);
         foreach (var url in next)
             _prefetch.PrefetchInBackground(url);
-    }
-
-    /// <summary>The seek bar and time label follow the player while the page is shown.</summary>
-    private void FollowPlayer(VideoFilterViewModel vm)
-    {
-        if (_following) return;
-        _following = true;
-        Dispatcher.StartTimer(TimeSpan.FromMilliseconds(250), () =>
-        {
-            vm.ActiveVideoModel.Follow();
-            return _following;
-        });
     }
 
     private void SeekSlider_DragStarted(object? sender, EventArgs e)

@@ -38,6 +38,22 @@ namespace LORNEZA.ViewModels
             TimeLabel = $"{position:m\\:ss} / {duration:m\\:ss}";
         }
 
+        private bool _following;
+
+        /// <summary>Follows the player four times a second until StopFollowing.</summary>
+        public void StartFollowing(IDispatcher dispatcher)
+        {
+            if (_following) return;
+            _following = true;
+            dispatcher.StartTimer(TimeSpan.FromMilliseconds(250), () =>
+            {
+                Follow();
+                return _following;
+            });
+        }
+
+        public void StopFollowing() => _following = false;
+
         /// <summary>Moves the player to SeekPosition, where the person let go of the seek bar.</summary>
         public async Task SeekAsync()
         {
