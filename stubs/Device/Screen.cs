@@ -229,7 +229,7 @@ public class Screen
     {
         if (_items.TryGetValue((items, item), out var made) && made.Template == items.ItemTemplate) return made.View;
         var template = items.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, items) : items.ItemTemplate;
-        var view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
+        var view = template?.CreateContent() as View ?? new Label { Text = item.ToString() };
         view.Parent = items;
         view.BindingContext = item;
         _items[(items, item)] = (view, items.ItemTemplate);

@@ -12,7 +12,7 @@ public class Popup : ContentView
 
     private TaskCompletionSource<object?>? _closed;
 
-    public new Size Size { get; set; }
+    public Size Size { get; set; }
     public Color? Color { get; set; }
     public bool CanBeDismissedByTappingOutsideOfPopup { get; set; } = true;
 
