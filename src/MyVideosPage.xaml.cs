@@ -38,6 +38,7 @@ public partial class MyVideosPage : ContentPage
         vm.ActiveVideoModel.Player = GlobalPlayer;
         Appearing += (s, e) => vm.ActiveVideoModel.StartFollowing(Dispatcher);
         Disappearing += (s, e) => vm.ActiveVideoModel.StopFollowing();
+        ParentChanged += (s, e) => { if (Parent == null) vm.Detach(); };
         BindingContext = vm;
         vm.PropertyChanged += async (s, e) => 
         {

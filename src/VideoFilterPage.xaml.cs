@@ -48,6 +48,7 @@ public partial class VideoFilterPage : ContentPage
         };
         Appearing += (s, e) => vm.ActiveVideoModel.StartFollowing(Dispatcher);
         Disappearing += (s, e) => vm.ActiveVideoModel.StopFollowing();
+        ParentChanged += (s, e) => { if (Parent == null) vm.Detach(); };
         BindingContext = vm;
         _ = vm.LoadAsync();
     }

@@ -27,7 +27,15 @@ namespace LORNEZA.ViewModels
             RecordVideoCommand = new Command(async () => await RecordAsync());
             VideoEventBus.LikeChanged += OnLikeChanged;
             VideoEventBus.CommentCountChanged += OnCommentCountChanged;
-            VideoEventBus.NewVideoUploaded += async _ => await ReloadAsync();
+            VideoEventBus.NewVideoUploaded += OnNewVideoUploaded;
+        }
+
+        /// <summary>Stops following the event bus, once the page showing this list is closed.</summary>
+        public void Detach()
+        {
+            VideoEventBus.LikeChanged -= OnLikeChanged;
+            VideoEventBus.CommentCountChanged -= OnCommentCountChanged;
+            VideoEventBus.NewVideoUploaded -= OnNewVideoUploaded;
         }
 
         protected static int LoggedInUserId => Preferences.Get("LoggedInUsersId", 0);
@@ -152,6 +160,8 @@ namespace LORNEZA.ViewModels
                 video.LikeEmoji = isLiked ? "❤️" : "🤍";
             }
         }
+
+        private async void OnNewVideoUploaded(int videoId) => await ReloadAsync();
 
         private void OnCommentCountChanged(int videoId, int commentsCount)
         {

@@ -133,6 +133,13 @@ public class FeedTests
         await screen.WaitForText("[image ic_heart.png]");
         Assert.Empty(video.Likers);
         Assert.False(otherList.DisplayVideolist.Single(v => v.Id == video.Id).IsLiked);
+
+        var closed = Feed(screen);
+        await screen.Back();
+        await screen.WaitForPage<Home>();
+        VideoEventBus.PublishLikeChanged(video.Id, 7, true);
+        Assert.Equal(0, closed.DisplayVideolist.Single(v => v.Id == video.Id).LikesCount);
+        otherList.Detach();
     }
 
     [Fact]
