@@ -43,6 +43,17 @@ namespace LORNEZA.ViewModels
         /// <summary>The videos this list holds, shown or not.</summary>
         protected abstract IEnumerable<VideoItem> Items { get; }
 
+        /// <summary>Cached rows as videos, newest upload first (the cache keeps no order of its own).</summary>
+        protected static IEnumerable<VideoModel> NewestFirst(IEnumerable<VideoCacheService.CachedVideo> rows)
+            => rows.Select(VideoCacheService.ToVideoModel).OrderByDescending(v => v.UploadedAtString).ThenByDescending(v => v.Id);
+
+        /// <summary>Videos from the server, their uploaders' pictures set.</summary>
+        protected static List<VideoModel> WithPictures(List<VideoModel> videos)
+        {
+            foreach (var video in videos) video.SetProfilePicture(video.ProfilePicturePath);
+            return videos;
+        }
+
         /// <summary>Loads the list again, as after the user uploaded a video.</summary>
         protected abstract Task ReloadAsync();
 

@@ -30,14 +30,12 @@ namespace LORNEZA.ViewModels
         {
             var cached = await Cache.GetAllAsync();
             if (cached.Count > 0)
-                Show(_all = cached.Select(VideoCacheService.ToVideoModel)
-                    .OrderByDescending(v => v.UploadedAtString).ThenByDescending(v => v.Id).Cast<VideoItem>().ToList());
+                Show(_all = NewestFirst(cached).Cast<VideoItem>().ToList());
 
             var fresh = await Videos.GetVideosAsync(LoggedInUserId);
             if (fresh.Count == 0 && cached.Count > 0) return;
             await Cache.ReplaceCacheAsync(fresh);
-            foreach (var video in fresh) video.SetProfilePicture(video.ProfilePicturePath);
-            Show(_all = fresh.Cast<VideoItem>().ToList());
+            Show(_all = WithPictures(fresh).Cast<VideoItem>().ToList());
         }
 
         /// <summary>Only the videos within the picked distance of the phone, nearest first.</summary>

@@ -31,11 +31,9 @@ namespace LORNEZA
         {
             var cached = await Cache.GetByUserAsync(LoggedInUserId);
             if (cached.Count > 0)
-                Show(cached.Select(VideoCacheService.ToVideoModel).OrderByDescending(v => v.UploadedAtString).ThenByDescending(v => v.Id));
+                Show(NewestFirst(cached));
 
-            var fresh = await Videos.GetUserVideosAsync(LoggedInUserId, LoggedInUserId);
-            foreach (var video in fresh) video.SetProfilePicture(video.ProfilePicturePath);
-            Show(fresh);
+            Show(WithPictures(await Videos.GetUserVideosAsync(LoggedInUserId, LoggedInUserId)));
         }
 
         private void Show(IEnumerable<VideolistItem> videos)

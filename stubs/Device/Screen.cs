@@ -31,8 +31,6 @@ public class Dialog
 
     /// <summary>Presses a button (or, for a prompt, enters the text and accepts); null dismisses it.</summary>
     public void Answer(string? choice) => _answer(choice);
-
-    public override string ToString() => $"{Kind}: {Title} {Message} [{string.Join("] [", Buttons)}]";
 }
 
 public class Screen
