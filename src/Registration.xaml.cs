@@ -45,13 +45,16 @@ public partial class Registration : ContentPage
             return;
         }
 
+        var here = await Geolocation.Default.GetLastKnownLocationAsync();
         var user = new Users
         {
             Name = name,
             Surname = surname,
             Email = email,
             PhoneNumber = SouthAfricanPhoneHelper.FormatToInternational(phone),
-            Password = password
+            Password = password,
+            Latitude = here?.Latitude ?? 0,
+            Longitude = here?.Longitude ?? 0
         };
 
         var code = RandomNumberGenerator.GetInt32(100000, 1000000).ToString();

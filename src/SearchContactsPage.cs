@@ -522,7 +522,7 @@ namespace LORNEZA
             confirmTap.Tapped += OnAlertConfirmTapped;
             confirmButton.GestureRecognizers.Add(confirmTap);
             var confirmLabel = new Label { Style = overlayBtnLabelStyle, TextColor = textLight };
-            confirmLabel.SetBinding(Label.TextProperty, "AlertConfirmText");
+            confirmLabel.SetBinding(Label.TextProperty, nameof(AlertOkText));
             confirmButton.Content = confirmLabel;
             twoButtonRow.Children.Add(confirmButton);
 

@@ -385,7 +385,7 @@ public partial class VideoFilterPage : ContentPage
         DistancePicker = new Picker
         {
             Title = "Select Distance",
-            SelectedIndex = 0,
+            SelectedIndex = -1,
             BackgroundColor = Colors.Transparent,
             TextColor = Color.FromArgb("#F0EAFA"),
             TitleColor = Color.FromArgb("#5C5178")
@@ -739,7 +739,7 @@ public partial class VideoFilterPage : ContentPage
             return;
 
         if (!vm.IsFilterDistanceUsed &&
-            DistancePicker.SelectedIndex <= 0)
+            DistancePicker.SelectedIndex < 0)
         {
             await vm.ShowAlert(
                 "Filter Required",
@@ -764,8 +764,8 @@ public partial class VideoFilterPage : ContentPage
         {
             await vm.ResetFilterAsync();
 
-            // Puts the picker back on its first entry to match the cleared filter.
-            DistancePicker.SelectedIndex = 0;
+            // Clears the picker's choice to match the cleared filter.
+            DistancePicker.SelectedIndex = -1;
 
             if (VideoCarousel.ItemsSource?.Cast<object>().Any() == true)
                 VideoCarousel.ScrollTo(0, animate: false);

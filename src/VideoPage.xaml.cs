@@ -7,15 +7,17 @@ using LORNEZA.Services;
 namespace LORNEZA;
 
 /// <summary>
-/// One video's comments: post one, like or unlike one, see who liked a comment or the video.
+/// One video's comments with their replies: post one, reply to one, like or unlike one, see who
+/// liked a comment or the video.
 /// </summary>
 public partial class VideoPage : ContentPage
 {
-    /// <summary>One comment as the list shows it, with the signed-in user's like.</summary>
+    /// <summary>One comment as the list shows it, with its replies and the signed-in user's like.</summary>
     public class CommentRow(CommentModelDb source, bool liked)
     {
         public CommentModelDb Source { get; } = source;
         public CommentModel Comment { get; } = new(source);
+        public List<CommentModel> Replies { get; } = source.Replies.Select(r => new CommentModel(r)).ToList();
         public bool Liked { get; } = liked;
         public string LikeText => $"{(Liked ? "❤️" : "🤍")} {Source.LikesCount}";
     }
@@ -53,14 +55,29 @@ public partial class VideoPage : ContentPage
 
     private async void OnPostClicked(object sender, EventArgs e)
     {
-        if (!await _comments.AddCommentAsync(_video.Id, LoggedInUserId, CommentEntry.Text ?? string.Empty))
+        if (await PostAsync(_comments.AddCommentAsync(_video.Id, LoggedInUserId, CommentEntry.Text ?? string.Empty)))
+            CommentEntry.Text = string.Empty;
+    }
+
+    private async void OnReplyClicked(object sender, EventArgs e)
+    {
+        if (sender is not Button { CommandParameter: CommentRow row }) return;
+        var text = await DisplayPromptAsync("Reply", $"Reply to {row.Source.UserName}", "Reply", "Cancel");
+        if (text != null)
+            await PostAsync(_comments.AddReplyAsync(_video.Id, LoggedInUserId, text, row.Source.Id));
+    }
+
+    /// <summary>Refuses an empty or failed post; else the feed gets the new count and the list reloads.</summary>
+    private async Task<bool> PostAsync(Task<bool> posting)
+    {
+        if (!await posting)
         {
             await DisplayAlert("Comment", "Write something first, or try again.", "OK");
-            return;
+            return false;
         }
-        CommentEntry.Text = string.Empty;
         VideoEventBus.PublishCommentCountChanged(_video.Id, await _comments.GetCommentCountAsync(_video.Id));
         await LoadAsync();
+        return true;
     }
 
     private async void OnLikeCommentClicked(object sender, EventArgs e)

@@ -29,7 +29,7 @@ namespace LORNEZA.Models
         {
             // Parts are truncated: 90 minutes gives "1h ago". A PostedAt in the future gives a
             // negative span, shown as "just now".
-            var timeSpan = DateTime.Now - PostedAt;
+            var timeSpan = DateTime.UtcNow - PostedAt.ToUniversalTime();
             if (timeSpan.TotalMinutes < 1) return "just now";
             if (timeSpan.TotalMinutes < 60) return $"{(int)timeSpan.TotalMinutes}m ago";
             if (timeSpan.TotalHours < 24) return $"{(int)timeSpan.TotalHours}h ago";

@@ -12,5 +12,8 @@ namespace LORNEZA
         public double Hours { get; set; }
         public double Status { get; set; }
         public string FormattedDistance { get; set; } = string.Empty;
+
+        /// <summary>The row's presence line: online or not, and hours since last seen.</summary>
+        public string Presence => $"{(Status >= 1 ? "Online" : "Offline")} · last seen {Hours:0.#} h ago";
     }
 }

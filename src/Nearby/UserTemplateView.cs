@@ -3,8 +3,8 @@ using Microsoft.AspNetCore.SignalR.Client;
 namespace LORNEZA
 {
     /// <summary>
-    /// One row of the nearby search: the user's name and distance, and an Invite button that sends
-    /// a chat invite through the chat hub.
+    /// One row of the nearby search: the user's name, distance and presence, and an Invite button
+    /// that sends a chat invite through the chat hub.
     /// </summary>
     public static class UserTemplateView
     {
@@ -14,6 +14,8 @@ namespace LORNEZA
             name.SetBinding(Label.TextProperty, nameof(NearbyUser.Name));
             var distance = new Label { FontSize = 12, TextColor = Color.FromArgb("#A89BC2") };
             distance.SetBinding(Label.TextProperty, nameof(NearbyUser.FormattedDistance));
+            var presence = new Label { FontSize = 12, TextColor = Color.FromArgb("#5C5178") };
+            presence.SetBinding(Label.TextProperty, nameof(NearbyUser.Presence));
 
             var invite = new Button
             {
@@ -42,7 +44,7 @@ namespace LORNEZA
             };
 
             var row = new Grid { ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto) }, ColumnSpacing = 12 };
-            row.Children.Add(new VerticalStackLayout { Spacing = 2, Children = { name, distance } });
+            row.Children.Add(new VerticalStackLayout { Spacing = 2, Children = { name, distance, presence } });
             Grid.SetColumn(invite, 1);
             row.Children.Add(invite);
 

@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using LORNEZA.Helpers;
 
 namespace LORNEZA.Services
 {
@@ -181,12 +182,14 @@ namespace LORNEZA.Services
         }
 
         /// <summary>
-        /// Forgets the saved login, so the next start does not log in on its own.
+        /// Forgets the saved login, so the next start does not log in on its own, and stops the
+        /// heartbeat, so the user no longer shows as online.
         /// </summary>
         public void Logout()
         {
             Preferences.Remove("SavedEmail");
             SecureStorage.Remove("SavedPassword");
+            ServiceHelper.GetService<HeartbeatService>().Stop();
         }
 
         // ------------------------------------------------------------

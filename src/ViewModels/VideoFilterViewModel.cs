@@ -23,7 +23,12 @@ namespace LORNEZA.ViewModels
         /// <summary>The distance picked on the page, such as "10 km".</summary>
         public string? SelectedDistance { get; set; }
 
-        protected override Task ReloadAsync() => LoadAsync();
+        /// <summary>The feed again, still cut to the distance when a filter is in use.</summary>
+        protected override async Task ReloadAsync()
+        {
+            await LoadAsync();
+            if (IsFilterDistanceUsed) await ApplyFiltersAsync();
+        }
 
         /// <summary>The cached feed at once, then the server's, which also replaces the cache.</summary>
         public async Task LoadAsync()

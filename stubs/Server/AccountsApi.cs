@@ -6,7 +6,7 @@ namespace Stubs.Server;
 
 public static class AccountsApi
 {
-    public record Register(string Name, string Surname, string Email, string PhoneNumber, string Password);
+    public record Register(string Name, string Surname, string Email, string PhoneNumber, string Password, double Latitude, double Longitude);
     public record Login(string Email, string Password);
     public record EmailCode(string Email, string Code);
     public record SmsCode(string Phone, string Code);
@@ -24,7 +24,9 @@ public static class AccountsApi
                     return Results.Conflict(new { error = "An account with this email already exists." });
                 if (store.FindByEmailOrPhone(null, req.PhoneNumber) != null)
                     return Results.Conflict(new { error = "An account with this phone number already exists." });
-                return Results.Ok(store.AddUser(req.Name, req.Surname, req.Email, req.PhoneNumber, req.Password));
+                var user = store.AddUser(req.Name, req.Surname, req.Email, req.PhoneNumber, req.Password);
+                (user.Latitude, user.Longitude) = (req.Latitude, req.Longitude);
+                return Results.Ok(user);
             }
         });
 

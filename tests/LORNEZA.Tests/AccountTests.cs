@@ -155,6 +155,8 @@ public class AccountTests
     {
         var user = TestHost.NewUser();
         var screen = await TestHost.LogIn(user);
+        var heartbeat = ServiceHelper.GetService<HeartbeatService>();
+        Assert.True(heartbeat.IsRunning);
         screen.Tap("Delete Account");
         await screen.WaitForPage<DeleteAccountPage>();
         screen.Tap("Continue");
@@ -185,6 +187,7 @@ public class AccountTests
         await screen.WaitForPage<MainPage>();
         Assert.Equal(DateTime.UtcNow.Date.AddDays(90), user.DeletionScheduledFor);
         Assert.Equal("", Preferences.Get("SavedEmail", ""));
+        Assert.False(heartbeat.IsRunning);
     }
 
     [Fact]

@@ -74,6 +74,11 @@ public class FeedTests
         screen.Tap(screen.Find("OK"));
         await screen.Until(() => !screen.Render().Contains("Filter Required"));
 
+        screen.Pick("Select Distance", "2 km");
+        screen.Tap("Apply");
+        await screen.WaitForText("WITHIN 2 KM");
+        Assert.Equal([near.Id], Feed(screen).DisplayVideolist.Select(v => v.Id));
+
         screen.Pick("Select Distance", "5 km");
         screen.Tap("Apply");
         await screen.WaitForText("WITHIN 5 KM");
@@ -83,7 +88,7 @@ public class FeedTests
         screen.Tap("Reset");
         await screen.WaitForText("DISCOVER");
         Assert.Contains(Feed(screen).DisplayVideolist, v => v.Id == far.Id);
-        Assert.Contains("Select Distance: 2 km", screen.Render());
+        Assert.Contains("Select Distance: - ▾", screen.Render());
     }
 
     [Fact]

@@ -58,11 +58,16 @@ public class MyVideosTests
     public async Task Recording_from_the_feed_trims_uploads_with_progress_and_shows_everywhere()
     {
         var me = TestHost.NewUser();
-        TestHost.AddVideo(TestHost.NewUser("Sipho"), 10, caption: "already here");
+        var sipho = TestHost.NewUser("Sipho");
+        var far = TestHost.AddVideo(sipho, 10, caption: "far off");
+        TestHost.AddVideo(sipho, 10, -33.92, 18.42, "already here");
         Phone.Location = new Location(-33.92, 18.42);
         var screen = await TestHost.LogIn(me);
         await Open(screen, "Search");
         await screen.WaitForText("already here");
+        screen.Pick("Select Distance", "10 km");
+        screen.Tap("Apply");
+        await screen.WaitForText("WITHIN 10 KM");
         var before = TestHost.Store.Videos.Count;
 
         Camera.CancelNext = true;
@@ -92,7 +97,8 @@ public class MyVideosTests
         retriever.SetDataSource(uploaded);
         Assert.Equal("60000", retriever.ExtractMetadata(MetadataKey.Duration));
 
-        await screen.Until(() => Model<VideoFilterViewModel>(screen).DisplayVideolist.Any(v => v.Id == video.Id));
+        await screen.Until(() => Model<VideoFilterViewModel>(screen).DisplayVideolist is var shown
+            && shown.Any(v => v.Id == video.Id) && shown.All(v => v.Id != far.Id));
         Assert.False(Model<VideoFilterViewModel>(screen).IsUploading);
         await screen.Back();
         await Open(screen, "My Uploads");
@@ -149,6 +155,15 @@ public class MyVideosTests
         screen.Tap("Post");
         await screen.WaitForText("Thandi Nkosi (just now): what a night");
         Assert.Equal(1, item.CommentsCount);
+
+        screen.Tap("Reply");
+        (await screen.WaitForDialog()).Answer("");
+        Assert.Equal("Write something first, or try again.", (await screen.WaitForDialog()).Message);
+        screen.Dialog!.Answer("OK");
+        screen.Tap("Reply");
+        (await screen.WaitForDialog()).Answer("same here");
+        await screen.WaitForText("[Likers]\nThandi Nkosi (just now): same here");
+        Assert.Equal(2, item.CommentsCount);
 
         screen.Tap("🤍 0");
         await screen.WaitForText("❤️ 1");

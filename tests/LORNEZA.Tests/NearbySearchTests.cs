@@ -59,6 +59,43 @@ public class NearbySearchTests
         await screen.WaitForText("Searcher Nkosi");
     }
 
+    /// <summary>Registers through the app where the phone is, as a person does.</summary>
+    private static async Task<User> Register(string name, double latitude, double longitude)
+    {
+        Phone.Location = new Location(latitude, longitude);
+        var screen = TestHost.Launch();
+        var n = TestHost.Store.NextId();
+        screen.Tap("Create Account");
+        screen.Type("Name", name);
+        screen.Type("Surname", "Nkosi");
+        screen.Type("Email", $"{name}{n}@mail.example");
+        screen.Type("Phone Number", $"083{n:D7}");
+        screen.Type("Password", "secret1");
+        screen.Tap("Send Verification Code");
+        await screen.WaitForPage<VerificationPage>();
+        screen.Type("Verification Code", TestHost.LastCode($"{name}{n}@mail.example"));
+        screen.Tap("Verify");
+        (await screen.WaitForDialog()).Answer("OK");
+        return TestHost.Store.Users.Single(u => u.Email == $"{name}{n}@mail.example");
+    }
+
+    [Fact]
+    public async Task Registered_users_are_found_by_where_they_registered_and_show_when_last_seen()
+    {
+        var stellenbosch = await Register("Bongani", -33.93, 18.86);
+        var capeTown = await Register("Amahle", -33.92, 18.42);
+        await TestHost.LogIn(stellenbosch);
+        await TestHost.Until(() => stellenbosch.LastSeen != null);
+
+        var screen = await OpenSearch(capeTown);
+        await screen.WaitForText("found");
+        Assert.DoesNotContain("Bongani Nkosi", screen.Render());
+        screen.Pick("Select Distance", "50 km");
+        screen.Tap("Search Nearby");
+        await screen.WaitForText("Bongani Nkosi");
+        Assert.Matches(@"Bongani Nkosi\n40\.\d km\nOnline · last seen 0 h ago", screen.Render());
+    }
+
     [Fact]
     public async Task The_distance_list_follows_the_saved_unit()
     {

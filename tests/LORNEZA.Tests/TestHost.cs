@@ -20,6 +20,9 @@ public static class TestHost
 
     static TestHost()
     {
+        // The phone keeps South Africa's time (UTC+2) while the server answers in UTC.
+        Environment.SetEnvironmentVariable("TZ", "Africa/Johannesburg");
+        TimeZoneInfo.ClearCachedData();
         var app = ServerApp.Build(["--urls", "http://127.0.0.1:0"], Store);
         app.StartAsync().GetAwaiter().GetResult();
         Url = app.Urls.First();
