@@ -5,8 +5,8 @@ cd "$(dirname "$0")"
 port="${LORNEZA_PORT:-5080}"
 demo=""
 if [ "${1:-}" = "--demo" ]; then demo="--demo"; shift; fi
-dotnet build stubs/Server -v q -nologo >/dev/null
-dotnet build example -v q -nologo >/dev/null
+dotnet build stubs/Server -v q -nologo -clp:ErrorsOnly
+dotnet build example -v q -nologo -clp:ErrorsOnly
 dotnet stubs/Server/bin/Debug/net10.0/Server.dll --urls "http://127.0.0.1:$port" $demo &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT

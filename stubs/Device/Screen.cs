@@ -1,6 +1,6 @@
 // Stand-in for the phone's screen and touch input: shows the app's top page (with any popup, dialog
 // and app the phone opened) as text, gives each control a handle, and takes typed input. Tests make
-// the same calls from C#.
+// the same calls from C#, finding controls by what they show.
 using System.Collections;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -43,6 +43,9 @@ public class Screen
     private readonly Dictionary<(ItemsView, object), (View View, DataTemplate? Template)> _items = new();
     private int _openedShown;
 
+    /// <summary>The controls of the last Render, in the order of their handles.</summary>
+    public IReadOnlyList<Element> Handles => _handles;
+
     public Window Window { get; }
 
     /// <summary>The dialog waiting for an answer, if any.</summary>
@@ -51,7 +54,20 @@ public class Screen
     public Screen(Window window)
     {
         Window = window;
-        var manager = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(window)!;
+        HookDialogs();
+        window.DescendantAdded += (_, e) =>
+        {
+            Enable(e.Element as Page);
+            if (e.Element is CarouselView carousel) Follow(carousel);
+            // A new window page drops the window's dialog subscription: hook the screen in again.
+            if (e.Element == window.Page) HookDialogs();
+        };
+    }
+
+    /// <summary>Sends the window's alerts, action sheets and prompts to the screen.</summary>
+    private void HookDialogs()
+    {
+        var manager = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(Window)!;
         var subscriptionType = typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.DelegateAlertSubscription")!;
         var fallbackType = subscriptionType.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)[0].GetParameters()[3].ParameterType;
         var noFallback = Expression.Lambda(fallbackType, Expression.Constant(null, fallbackType.GetGenericArguments()[0])).Compile();
@@ -60,11 +76,6 @@ public class Screen
         Func<Page, PromptArguments, Task<string>> prompt = (_, a) => Ask<string>("prompt", a.Title, a.Message, [a.Accept, a.Cancel], c => c == a.Cancel ? null! : c!);
         manager.GetType().GetField("_subscription", BindingFlags.Instance | BindingFlags.NonPublic)!
             .SetValue(manager, Activator.CreateInstance(subscriptionType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, [alert, sheet, prompt, noFallback], null));
-        window.DescendantAdded += (_, e) =>
-        {
-            Enable(e.Element as Page);
-            if (e.Element is CarouselView carousel) Follow(carousel);
-        };
     }
 
     private Task<T> Ask<T>(string kind, string? title, string? message, IEnumerable<string?> buttons, Func<string?, T> result)
@@ -175,9 +186,6 @@ public class Screen
     private static IEnumerable<string> PickerItems(Picker picker)
         => picker.ItemsSource is IList source ? source.Cast<object>().Select(o => o?.ToString() ?? "") : picker.Items;
 
-    private static string? Name(Element element)
-        => element.AutomationId ?? element.StyleId;
-
     private void RenderItems(ItemsView items, int depth, StringBuilder text)
     {
         var list = items.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
@@ -192,10 +200,11 @@ public class Screen
 
     /// <summary>
     /// What the platform does for a carousel: its current item follows its items and position, and
-    /// the app's ScrollTo moves it.
+    /// the app's ScrollTo moves it (MAUI passes ScrollTo on only to a view with a handler).
     /// </summary>
     private static void Follow(CarouselView carousel)
     {
+        carousel.Handler ??= new CarouselHandler();
         void Sync()
         {
             var list = carousel.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
@@ -208,6 +217,12 @@ public class Screen
             if (e.PropertyName is nameof(ItemsView.ItemsSource) or nameof(CarouselView.Position)) Sync();
         };
         Sync();
+    }
+
+    /// <summary>A carousel's platform side, with no platform view of its own.</summary>
+    private class CarouselHandler() : Microsoft.Maui.Handlers.ViewHandler<IView, object>(new PropertyMapper<IView>())
+    {
+        protected override object CreatePlatformView() => new();
     }
 
     private void RenderCarousel(CarouselView carousel, int depth, StringBuilder text)
@@ -239,37 +254,8 @@ public class Screen
     private Element Find(int handle)
         => handle >= 1 && handle <= _handles.Count ? _handles[handle - 1] : throw new ArgumentException($"No control [{handle}] on the screen.");
 
-    /// <summary>The first control whose own text, name or inner text is the given text (else contains it).</summary>
-    public Element Find(string text)
-    {
-        Render();
-        return _handles.FirstOrDefault(e => Describe(e) == text || Name(e) == text || (e is Entry en && en.Placeholder == text) || (e is Picker p && p.Title == text))
-            ?? _handles.FirstOrDefault(e => Describe(e).Contains(text))
-            ?? throw new ArgumentException($"Nothing shows \"{text}\":\n{Render()}");
-    }
-
-    /// <summary>The screen's controls of one kind (switches, sliders, carousels), in order.</summary>
-    public List<T> FindAll<T>() where T : Element
-    {
-        Render();
-        return _handles.OfType<T>().ToList();
-    }
-
-    /// <summary>The control showing the text inside the list item that shows the other text.</summary>
-    public Element Find(string text, string inItemWith)
-    {
-        Render();
-        bool InItem(Element e)
-        {
-            for (var p = e.Parent; p != null; p = p.Parent)
-                if (p is View v && _items.Values.Any(made => made.View == v)) return Describe(v).Contains(inItemWith);
-            return false;
-        }
-        return _handles.FirstOrDefault(e => InItem(e) && Describe(e).Contains(text))
-            ?? throw new ArgumentException($"No \"{text}\" beside \"{inItemWith}\":\n{Render()}");
-    }
-
-    private static string Describe(Element element) => element switch
+    /// <summary>What a control shows: its text, its image, or the texts inside it.</summary>
+    public static string Describe(Element element) => element switch
     {
         Label label => label.FormattedText?.ToString() ?? label.Text ?? "",
         Span span => span.Text ?? "",
@@ -282,8 +268,6 @@ public class Screen
     };
 
     public void Tap(int handle) => Tap(Find(handle));
-
-    public void Tap(string text) => Tap(Find(text));
 
     public void Tap(Element element)
     {
@@ -308,9 +292,7 @@ public class Screen
 
     public void Type(int handle, string text) => Type(Find(handle), text);
 
-    public void Type(string field, string text) => Type(Find(field), text);
-
-    private static void Type(Element element, string text)
+    public static void Type(Element element, string text)
     {
         if (element is not InputView input) throw new ArgumentException("Not a text field.");
         input.Text = text;
@@ -319,9 +301,7 @@ public class Screen
 
     public void Pick(int handle, string item) => Pick(Find(handle), item);
 
-    public void Pick(string picker, string item) => Pick(Find(picker), item);
-
-    private static void Pick(Element element, string item)
+    public static void Pick(Element element, string item)
     {
         if (element is not Picker picker) throw new ArgumentException("Not a picker.");
         var items = PickerItems(picker).ToList();
@@ -330,8 +310,6 @@ public class Screen
     }
 
     public void Toggle(int handle) => Toggle(Find(handle));
-
-    public void Toggle(string text) => Toggle(Find(text));
 
     public static void Toggle(Element element)
     {
@@ -424,33 +402,5 @@ public class Screen
         }
         await Task.Delay(300);
         return null;
-    }
-
-    /// <summary>Waits until the condition holds, for work the app finishes in the background.</summary>
-    public async Task Until(Func<bool> condition, int seconds = 10)
-    {
-        var end = DateTime.UtcNow.AddSeconds(seconds);
-        while (!condition())
-        {
-            if (DateTime.UtcNow > end) throw new TimeoutException($"The screen never got there:\n{Render()}");
-            await Task.Delay(20);
-        }
-    }
-
-    /// <summary>Waits for a dialog to open.</summary>
-    public async Task<Dialog> WaitForDialog()
-    {
-        await Until(() => { _ = CurrentPage; return Dialog != null; });
-        return Dialog!;
-    }
-
-    /// <summary>Waits until the text shows on the screen.</summary>
-    public Task WaitForText(string text) => Until(() => Render().Contains(text));
-
-    /// <summary>Waits until a page of the type is on top.</summary>
-    public async Task<T> WaitForPage<T>() where T : Page
-    {
-        await Until(() => CurrentPage is T);
-        return (T)CurrentPage;
     }
 }

@@ -41,7 +41,8 @@ public static class ChatsApi
 
         app.MapDelete("/api/chats/invites", (int loggedInUserId, int contactId) =>
         {
-            lock (store) return Results.Ok(RemoveInvites(store, loggedInUserId, contactId, acceptedOnly: false));
+            lock (store)
+                return RemoveInvites(store, loggedInUserId, contactId, acceptedOnly: false) > 0 ? Results.Ok() : Results.NotFound();
         });
 
         // ---------- contacts, blocks, reports ----------

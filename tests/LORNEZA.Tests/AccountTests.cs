@@ -188,6 +188,11 @@ public class AccountTests
         Assert.Equal(DateTime.UtcNow.Date.AddDays(90), user.DeletionScheduledFor);
         Assert.Equal("", Preferences.Get("SavedEmail", ""));
         Assert.False(heartbeat.IsRunning);
+
+        LogInWith(screen, user.Email, user.Password);
+        await screen.WaitForPage<RestoreAccountPage>();
+        screen.Tap("Restore My Account");
+        Assert.Equal("Account restored", (await screen.WaitForDialog()).Title);
     }
 
     [Fact]

@@ -16,7 +16,7 @@ public class ChatsTests
         var stranger = TestHost.NewUser("Zanele");
 
         Assert.True(await _chats.SendInviteAsync(friend.Id, me.Id));
-        Assert.True(await _chats.SendChatInviteAsync(stranger.Id, me.Id));
+        Assert.True(await _chats.SendInviteAsync(stranger.Id, me.Id));
         var pending = await _chats.GetPendingInvitesAsync(me.Id);
         Assert.Equal([friend.Id, stranger.Id], pending.Select(i => i.FromUserId));
         Assert.Equal(friend.FullName, pending[0].FromUserName);
@@ -35,6 +35,7 @@ public class ChatsTests
         Assert.False(await _chats.SendInviteAsync(me.Id, stranger.Id));
         Assert.True(await _chats.RemoveInviteAsync(me.Id, stranger.Id));
         Assert.Empty(await _chats.GetPendingInvitesAsync(stranger.Id));
+        Assert.False(await _chats.RemoveInviteAsync(me.Id, stranger.Id));
     }
 
     [Fact]
@@ -82,7 +83,7 @@ public class ChatsTests
 
         Assert.True(await _chats.HideChatForUserAsync(chat.ChatId, me.Id));
         Assert.Empty(await _chats.GetMessagesAsync(chat.ChatId, me.Id, friend.Id));
-        Assert.Equal(2, (await _chats.GetMessagesForChatAsync(chat.ChatId, friend.Id, me.Id)).Count);
+        Assert.Equal(2, (await _chats.GetMessagesAsync(chat.ChatId, friend.Id, me.Id)).Count);
 
         Assert.True(await _chats.DeleteMessagesForChatAsync(chat.ChatId));
         Assert.Null(await _chats.GetLastMessageAsync(chat.ChatId));

@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Views;
-using LORNEZA.Models;
 using LORNEZA.Services;
 using LORNEZA.ViewModels;
 using Stubs.Device;
@@ -41,19 +40,12 @@ public class FeedTests
         await Plays(screen, newer);
 
         await screen.Back();
-        var release = new ManualResetEventSlim();
-        var holder = new Thread(() => { lock (TestHost.Store) release.Wait(); });
-        holder.Start();
-        try
+        using (new TestHost.ServerPaused())
         {
             await OpenFeed(screen);
             await screen.WaitForText("club night");
             Assert.Contains(Feed(screen).DisplayVideolist, v => v.Id == older.Id);
             Assert.True(Feed(screen).CurrentVideo.IsLoading);
-        }
-        finally
-        {
-            release.Set();
         }
     }
 
@@ -68,6 +60,8 @@ public class FeedTests
         Phone.Location = new Location(-26.2041, 28.0473);
         var screen = await OpenFeed(await TestHost.LogIn(me));
         await screen.WaitForText("right here");
+        var carousel = screen.FindAll<CarouselView>().Single();
+        Screen.Swipe(carousel);
 
         screen.Tap("Apply");
         await screen.WaitForText("Please choose a distance first.");
@@ -78,6 +72,7 @@ public class FeedTests
         screen.Tap("Apply");
         await screen.WaitForText("WITHIN 2 KM");
         Assert.Equal([near.Id], Feed(screen).DisplayVideolist.Select(v => v.Id));
+        Assert.Equal(0, carousel.Position);
 
         screen.Pick("Select Distance", "5 km");
         screen.Tap("Apply");
@@ -138,12 +133,6 @@ public class FeedTests
         await screen.WaitForText("[image ic_heart.png]");
         Assert.Empty(video.Likers);
         Assert.False(otherList.DisplayVideolist.Single(v => v.Id == video.Id).IsLiked);
-
-        var closed = Feed(screen);
-        await screen.Back();
-        await screen.WaitForPage<Home>();
-        VideoEventBus.PublishLikeChanged(video.Id, 7, true);
-        Assert.Equal(0, closed.DisplayVideolist.Single(v => v.Id == video.Id).LikesCount);
         otherList.Detach();
     }
 

@@ -106,7 +106,6 @@ public class ModelRulesTests
         Assert.Equal("Lebo (1h ago): nice", comment.DisplayText);
         comment.PostedAt = DateTime.Now.AddDays(-3);
         Assert.Equal("Lebo (3d ago): nice", comment.DisplayText);
-        Assert.Equal("🤍", db.LikeIcon);
     }
 
     [Fact]

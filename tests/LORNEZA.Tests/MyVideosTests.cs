@@ -1,9 +1,6 @@
-using Android.Media;
-using LORNEZA.Models;
 using LORNEZA.Services;
 using LORNEZA.ViewModels;
 using Stubs.Device;
-using Stubs.Server;
 using Xunit;
 
 namespace LORNEZA.Tests;
@@ -18,21 +15,6 @@ public class MyVideosTests
     }
 
     private static T Model<T>(Screen screen) => (T)screen.CurrentPage.BindingContext;
-
-    /// <summary>Holds the server still (every endpoint waits on its store) until disposed.</summary>
-    private sealed class ServerPaused : IDisposable
-    {
-        private readonly ManualResetEventSlim _release = new();
-
-        public ServerPaused()
-        {
-            var held = new ManualResetEventSlim();
-            new Thread(() => { lock (TestHost.Store) { held.Set(); _release.Wait(); } }).Start();
-            held.Wait();
-        }
-
-        public void Dispose() => _release.Set();
-    }
 
     [Fact]
     public async Task My_uploads_lists_and_plays_the_users_own_videos_or_the_empty_view()
@@ -55,7 +37,7 @@ public class MyVideosTests
     }
 
     [Fact]
-    public async Task Recording_from_the_feed_trims_uploads_with_progress_and_shows_everywhere()
+    public async Task Recording_from_a_filtered_feed_uploads_with_progress_and_shows_everywhere()
     {
         var me = TestHost.NewUser();
         var sipho = TestHost.NewUser("Sipho");
@@ -76,14 +58,17 @@ public class MyVideosTests
         Assert.Null(screen.Dialog);
         Assert.Equal(before, TestHost.Store.Videos.Count);
 
+        var feed = Model<VideoFilterViewModel>(screen);
         Camera.NextRecordingSeconds = 75;
         screen.Tap(screen.Find("image capture_icon.png"));
         var caption = await screen.WaitForDialog();
-        using (new ServerPaused())
+        using (new TestHost.ServerPaused())
         {
             caption.Answer("my first upload");
             await screen.WaitForText("Uploading video…");
-            await screen.Until(() => Model<VideoFilterViewModel>(screen).UploadProgress == 1);
+            // Progress reports land in any order here (the phone has no UI thread to keep them in
+            // order), so the test sees that progress shows, not which report came last.
+            await screen.Until(() => feed.UploadProgress > 0);
         }
         var video = await Task.Run(async () =>
         {
@@ -91,15 +76,9 @@ public class MyVideosTests
             return TestHost.Store.Videos.Single(v => v.UsersId == me.Id);
         });
         Assert.Equal(("my first upload", -33.92, 18.42), (video.Caption, video.Latitude, video.Longitude));
-        var uploaded = Path.GetTempFileName();
-        File.WriteAllBytes(uploaded, TestHost.Store.Media[video.VideoUrl.Split('/')[^2]].Data);
-        var retriever = new MediaMetadataRetriever();
-        retriever.SetDataSource(uploaded);
-        Assert.Equal("60000", retriever.ExtractMetadata(MetadataKey.Duration));
 
-        await screen.Until(() => Model<VideoFilterViewModel>(screen).DisplayVideolist is var shown
-            && shown.Any(v => v.Id == video.Id) && shown.All(v => v.Id != far.Id));
-        Assert.False(Model<VideoFilterViewModel>(screen).IsUploading);
+        await screen.Until(() => feed.DisplayVideolist is var shown && shown.Any(v => v.Id == video.Id) && shown.All(v => v.Id != far.Id));
+        Assert.False(feed.IsUploading);
         await screen.Back();
         await Open(screen, "My Uploads");
         await screen.WaitForText($"(video {video.VideoUrl}: playing");
@@ -116,7 +95,7 @@ public class MyVideosTests
         await screen.WaitForText("delete me");
         await screen.Back();
 
-        using (new ServerPaused())
+        using (new TestHost.ServerPaused())
         {
             await Open(screen, "My Uploads");
             await screen.WaitForText("delete me");

@@ -90,6 +90,21 @@ public static class TestHost
         lock (Store) return Regex.Match(Store.Outbox.Last(m => m.To == to).Text, @"\d{6}").Value;
     }
 
+    /// <summary>Holds the server still (every endpoint waits on its store) until disposed.</summary>
+    public sealed class ServerPaused : IDisposable
+    {
+        private readonly ManualResetEventSlim _release = new();
+
+        public ServerPaused()
+        {
+            var held = new ManualResetEventSlim();
+            new Thread(() => { lock (Store) { held.Set(); _release.Wait(); } }).Start();
+            held.Wait();
+        }
+
+        public void Dispose() => _release.Set();
+    }
+
     /// <summary>Waits for a condition that background work makes true.</summary>
     public static async Task Until(Func<bool> condition, int seconds = 10)
     {

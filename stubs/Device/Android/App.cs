@@ -71,7 +71,6 @@ namespace Android.Net
     public class Uri(string path)
     {
         public string Path { get; } = path;
-        public override string ToString() => "content://media" + Path;
     }
 }
 

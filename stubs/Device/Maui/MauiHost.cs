@@ -12,8 +12,6 @@ public abstract class MauiApplication
 
     public static MauiApplication Current { get; private set; } = null!;
 
-    public IServiceProvider Services { get; private set; } = null!;
-
     public IApplication Application { get; private set; } = null!;
 
     protected abstract MauiApp CreateMauiApp();
@@ -22,7 +20,6 @@ public abstract class MauiApplication
     {
         var app = CreateMauiApp();
         Current = this;
-        Services = app.Services;
         Application = app.Services.GetRequiredService<IApplication>();
         Application.Handler = new ApplicationHandler(app.Services);
     }
@@ -47,7 +44,4 @@ public class MauiAppCompatActivity : Android.App.Activity
         ((IWindow)window).Activated();
         Phone.Screen = new Screen(window);
     }
-
-    protected override void OnActivityResult(int requestCode, Android.App.Result resultCode, Android.Content.Intent? data)
-        => base.OnActivityResult(requestCode, resultCode, data);
 }
