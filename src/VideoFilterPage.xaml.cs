@@ -38,6 +38,14 @@ public partial class VideoFilterPage : ContentPage
         {
             if (e.PropertyName == nameof(VideoFilterViewModel.CurrentVideo)) PlayCurrent(vm);
         };
+        // Whenever the list is replaced (a filter, a reset, the reload after an upload) the carousel
+        // goes back to its first video, the one the view model plays. An empty list shows the empty
+        // view instead.
+        VideoCarousel.PropertyChanged += (s, e) =>
+        {
+            if (e.PropertyName == nameof(ItemsView.ItemsSource) && VideoCarousel.ItemsSource?.Cast<object>().Any() == true)
+                VideoCarousel.ScrollTo(0, animate: false);
+        };
         GlobalPlayer.MediaOpened += (s, e) => { if (vm.CurrentVideo != null) vm.CurrentVideo.IsLoading = false; };
         GlobalPlayer.MediaFailed += (s, e) =>
         {
@@ -750,11 +758,6 @@ public partial class VideoFilterPage : ContentPage
 
         await vm.ApplyFiltersAsync();
 
-        // Only scroll back to the first video when the list has items; an empty list shows the
-        // empty view instead.
-        if (VideoCarousel.ItemsSource?.Cast<object>().Any() == true)
-            VideoCarousel.ScrollTo(0, animate: false);
-
         GlobalPlayer.Play();
     }
 
@@ -766,9 +769,6 @@ public partial class VideoFilterPage : ContentPage
 
             // Clears the picker's choice to match the cleared filter.
             DistancePicker.SelectedIndex = -1;
-
-            if (VideoCarousel.ItemsSource?.Cast<object>().Any() == true)
-                VideoCarousel.ScrollTo(0, animate: false);
 
             GlobalPlayer.Play();
         }

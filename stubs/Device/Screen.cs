@@ -382,7 +382,8 @@ public class Screen
                 case "back": await Back(); break;
                 case "answer":
                     if (Dialog == null) return "No dialog is open.";
-                    Dialog.Answer(line.Trim().Length > 6 ? line.Trim()[7..] : null);
+                    // "answer" alone accepts a prompt with its field empty; for other dialogs it dismisses.
+                    Dialog.Answer(line.Trim().Length > 6 ? line.Trim()[7..] : Dialog.Kind == "prompt" ? "" : null);
                     break;
                 case "location":
                     Phone.Location = new Microsoft.Maui.Devices.Sensors.Location(double.Parse(words[1]), double.Parse(Rest()));

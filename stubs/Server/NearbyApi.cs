@@ -1,5 +1,6 @@
 // Stand-in for the nearby-search server: who is around the requester (found by the address it
-// sends), how far by great-circle distance, and how long since each was seen; kicks and tool lists.
+// sends), how far by great-circle distance, and how long since each was seen, leaving out accounts
+// pending deletion; kicks and tool lists.
 using Microsoft.AspNetCore.SignalR;
 
 namespace Stubs.Server;
@@ -24,7 +25,7 @@ public static class NearbyApi
                 if (looking != null) me.IsLooking = looking == 1;
                 var now = DateTime.UtcNow;
                 var found = store.Users
-                    .Where(u => u != me && u.LastSeen != null && (online != 1 || u.IsLoggedIn))
+                    .Where(u => u != me && u.LastSeen != null && u.DeletionScheduledFor == null && (online != 1 || u.IsLoggedIn))
                     .Select(u => new { u.Id, u.FullName, Km = Kilometres(me, u), Hours = (now - u.LastSeen!.Value).TotalHours, u.IsLoggedIn })
                     .Where(u => u.Km <= radiusKm)
                     .OrderBy(u => u.Km)

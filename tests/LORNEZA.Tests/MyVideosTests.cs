@@ -43,6 +43,7 @@ public class MyVideosTests
         var sipho = TestHost.NewUser("Sipho");
         var far = TestHost.AddVideo(sipho, 10, caption: "far off");
         TestHost.AddVideo(sipho, 10, -33.92, 18.42, "already here");
+        TestHost.AddVideo(sipho, 10, -33.93, 18.42, "just nearby", minutesAgo: 1);
         Phone.Location = new Location(-33.92, 18.42);
         var screen = await TestHost.LogIn(me);
         await Open(screen, "Search");
@@ -50,6 +51,9 @@ public class MyVideosTests
         screen.Pick("Select Distance", "10 km");
         screen.Tap("Apply");
         await screen.WaitForText("WITHIN 10 KM");
+        var carousel = screen.FindAll<CarouselView>().Single();
+        Screen.Swipe(carousel);
+        await screen.WaitForText("just nearby");
         var before = TestHost.Store.Videos.Count;
 
         Camera.CancelNext = true;
@@ -79,6 +83,8 @@ public class MyVideosTests
 
         await screen.Until(() => feed.DisplayVideolist is var shown && shown.Any(v => v.Id == video.Id) && shown.All(v => v.Id != far.Id));
         Assert.False(feed.IsUploading);
+        await screen.Until(() => feed.CurrentVideo?.Id == video.Id);
+        Assert.Equal((0, feed.CurrentVideo), (carousel.Position, carousel.CurrentItem));
         await screen.Back();
         await Open(screen, "My Uploads");
         await screen.WaitForText($"(video {video.VideoUrl}: playing");
@@ -136,7 +142,8 @@ public class MyVideosTests
         Assert.Equal(1, item.CommentsCount);
 
         screen.Tap("Reply");
-        (await screen.WaitForDialog()).Answer("");
+        await screen.WaitForDialog();
+        Assert.Null(await screen.Run("answer"));
         Assert.Equal("Write something first, or try again.", (await screen.WaitForDialog()).Message);
         screen.Dialog!.Answer("OK");
         screen.Tap("Reply");

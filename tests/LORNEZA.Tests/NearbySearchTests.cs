@@ -94,6 +94,13 @@ public class NearbySearchTests
         screen.Tap("Search Nearby");
         await screen.WaitForText("Bongani Nkosi");
         Assert.Matches(@"Bongani Nkosi\n40\.\d km\nOnline · last seen 0 h ago", screen.Render());
+
+        lock (TestHost.Store) stellenbosch.DeletionScheduledFor = DateTime.UtcNow.Date.AddDays(90);
+        screen.Tap("Search Nearby");
+        await screen.Until(() => !screen.Render().Contains("Bongani Nkosi"));
+        lock (TestHost.Store) stellenbosch.DeletionScheduledFor = null;
+        screen.Tap("Search Nearby");
+        await screen.WaitForText("Bongani Nkosi");
     }
 
     [Fact]
