@@ -151,6 +151,7 @@ public class FeedTests
         screen.Tap(screen.Find("image default_profile.png"));
         await screen.WaitForPage<ProfilePage>();
         await screen.WaitForText("Zodwa Nkosi");
+        await screen.WaitForText("beach party");
         screen.Tap("beach party");
         await screen.WaitForPage<VideoPlayerPage>();
         await screen.WaitForText($"(video {video.VideoUrl}: playing");

@@ -49,9 +49,12 @@ public class ServicesTests
         var prefetch = new VideoPrefetchService();
 
         Assert.Null(prefetch.GetLocalPathIfCached(keep));
-        prefetch.PrefetchInBackground(drop);
-        prefetch.PrefetchInBackground(keep);
-        prefetch.CancelAllExcept([keep]);
+        using (new TestHost.ServerPaused())
+        {
+            prefetch.PrefetchInBackground(drop);
+            prefetch.PrefetchInBackground(keep);
+            prefetch.CancelAllExcept([keep]);
+        }
 
         await TestHost.Until(() => prefetch.GetLocalPathIfCached(keep) != null);
         Assert.Equal([9, 8, 7], await File.ReadAllBytesAsync(prefetch.GetLocalPathIfCached(keep)));
