@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using System.Text;
 using LORNEZA.Services;
 
@@ -46,18 +45,15 @@ public partial class ForgotPassword : ContentPage
                 return;
             }
 
-            // Generate 6-digit verification code
-            string verificationCode = GenerateVerificationCode();
-
-            // Send verification via email or SMS
+            // The server makes the 6-digit code and sends it by email or SMS
             bool sentSuccessfully = false;
             if (IsEmail(identifier))
             {
-                sentSuccessfully = await _apiUsersService.SendVerificationEmailAsync(identifier, verificationCode);
+                sentSuccessfully = await _apiUsersService.SendVerificationEmailAsync(identifier);
             }
             else
             {
-                sentSuccessfully = await _apiUsersService.SendVerificationSmsAsync(identifier, verificationCode);
+                sentSuccessfully = await _apiUsersService.SendVerificationSmsAsync(identifier);
             }
 
             if (!sentSuccessfully)
@@ -71,23 +67,12 @@ public partial class ForgotPassword : ContentPage
             Preferences.Set("LastForgotUserId", user.Id);
 
             statusLabel.Text = "Verification code sent!";
-            await Navigation.PushAsync(new ForgotPasswordVerification(identifier, verificationCode));
+            await Navigation.PushAsync(new ForgotPasswordVerification(identifier));
         }
         catch (Exception ex)
         {
             statusLabel.Text = "Failed to send verification code. Please try again.";
             Console.WriteLine($"ForgotPassword error: {ex.Message}");
-        }
-    }
-
-    string GenerateVerificationCode()
-    {
-        using (var rng = RandomNumberGenerator.Create())
-        {
-            byte[] randomBytes = new byte[4];
-            rng.GetBytes(randomBytes);
-            int randomInt = Math.Abs(BitConverter.ToInt32(randomBytes, 0)) % 900000 + 100000;
-            return randomInt.ToString();
         }
     }
 

@@ -9,14 +9,12 @@ namespace LORNEZA
     public partial class ForgotPasswordVerification : ContentPage
     {
         private readonly string _emailOrPhone;
-        private readonly string _verificationCode;
         private readonly ApiUsersService _apiUsersService;
 
-        public ForgotPasswordVerification(string emailOrPhoneNumber, string code)
+        public ForgotPasswordVerification(string emailOrPhoneNumber)
         {
             InitializeComponent();
             _emailOrPhone = emailOrPhoneNumber;
-            _verificationCode = code;
             var client = ApiUsersService.CreateDefaultClient();
             _apiUsersService = new ApiUsersService(client);
         }
@@ -32,7 +30,7 @@ namespace LORNEZA
                 return;
             }
 
-            if (enteredCode != _verificationCode)
+            if (!await _apiUsersService.VerifyCodeAsync(_emailOrPhone, enteredCode))
             {
                 statusLabel.Text = "Verification code is incorrect.";
                 return;
@@ -51,7 +49,7 @@ namespace LORNEZA
                 Preferences.Set("LastForgotUserId", user.Id);
 
                 await DisplayAlert("Success", "Verification successful!", "OK");
-                await Navigation.PushAsync(new Create_New_Password(_emailOrPhone));
+                await Navigation.PushAsync(new Create_New_Password(_emailOrPhone, enteredCode));
             }
             catch (Exception ex)
             {

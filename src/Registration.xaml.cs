@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using LORNEZA.Helpers;
 using LORNEZA.Services;
 
@@ -57,13 +56,12 @@ public partial class Registration : ContentPage
             Longitude = here?.Longitude ?? 0
         };
 
-        var code = RandomNumberGenerator.GetInt32(100000, 1000000).ToString();
-        if (!await _apiUsers.SendVerificationEmailAsync(email, code))
+        if (!await _apiUsers.SendVerificationEmailAsync(email))
         {
             statusLabel.Text = "Failed to send verification code. Please try again.";
             return;
         }
 
-        await Navigation.PushAsync(new VerificationPage(user, code));
+        await Navigation.PushAsync(new VerificationPage(user));
     }
 }

@@ -653,7 +653,7 @@ namespace LORNEZA
             if (string.IsNullOrEmpty(distanceText))
             {
                 SearchProgressBar.IsVisible = false;
-                HandleAlert("Select Distance", "Please select a distance first before searching nearby.");
+                HandleAlert("Select Distance", "Please select a distance first before searching nearby.", "OK", "");
                 return Task.CompletedTask;
             }
             

@@ -1,6 +1,5 @@
 using System;
 using System.Net.Http;
-using System.Security.Cryptography;
 using LORNEZA.Services;
 using Microsoft.Maui.Storage;
 
@@ -11,13 +10,11 @@ public partial class VerificationPage : ContentPage
 {
     private readonly ApiUsersService _apiUsers;
     private Users _user;
-    private string _verificationCode;
 
-    public VerificationPage(Users user, string code)
+    public VerificationPage(Users user)
     {
         InitializeComponent();
         _user = user;
-        _verificationCode = code;
         var client = ApiUsersService.CreateDefaultClient();
         _apiUsers = new ApiUsersService(client);
     }
@@ -77,14 +74,13 @@ public partial class VerificationPage : ContentPage
     // Resend Code
     private async void ResendCodeButton_Clicked(object sender, EventArgs e)
     {
-        _verificationCode = GenerateVerificationCode();
         bool sent = false;
 
         try
         {
             if (!string.IsNullOrWhiteSpace(_user.Email))
             {
-                sent = await _apiUsers.SendVerificationEmailAsync(_user.Email, _verificationCode);
+                sent = await _apiUsers.SendVerificationEmailAsync(_user.Email);
             }
         }
         catch (Exception ex)
@@ -94,16 +90,5 @@ public partial class VerificationPage : ContentPage
         }
 
         statusLabel.Text = sent ? "New verification code sent." : "Failed to resend code.";
-    }
-
-    private string GenerateVerificationCode()
-    {
-        using (var rng = RandomNumberGenerator.Create())
-        {
-            var bytes = new byte[4];
-            rng.GetBytes(bytes);
-            int num = (int)(BitConverter.ToUInt32(bytes, 0) % 900000) + 100000;
-            return num.ToString();
-        }
     }
 }

@@ -97,20 +97,21 @@ namespace LORNEZA.Services
         // ------------------------------------------------------------
 
         /// <summary>
-        /// The server sends the code the app made and remembers it for VerifyCodeAsync.
+        /// The server makes a code, sends it and remembers it for VerifyCodeAsync and
+        /// ResetPasswordAsync.
         /// </summary>
-        public Task<bool> SendVerificationEmailAsync(string email, string code)
+        public Task<bool> SendVerificationEmailAsync(string email)
         {
-            return PostAsync("api/users/verification/email", new { Email = email, Code = code });
+            return PostAsync("api/users/verification/email", new { Email = email });
         }
 
-        public Task<bool> SendVerificationSmsAsync(string phone, string code)
+        public Task<bool> SendVerificationSmsAsync(string phone)
         {
-            return PostAsync("api/users/verification/sms", new { Phone = phone, Code = code });
+            return PostAsync("api/users/verification/sms", new { Phone = phone });
         }
 
         /// <summary>
-        /// True only when the code is the last one sent to this email.
+        /// True only when the code is the last one sent to this email or phone number.
         /// </summary>
         public async Task<bool> VerifyCodeAsync(string email, string code)
         {
@@ -175,10 +176,13 @@ namespace LORNEZA.Services
             return PostAsync($"api/users/{userId}/restore", new { });
         }
 
-        /// <summary>Sets a new password for the account with this email or phone number.</summary>
-        public Task<bool> ResetPasswordAsync(string emailOrPhone, string newPassword)
+        /// <summary>
+        /// Sets a new password for the account with this email or phone number, given the last code
+        /// sent to it.
+        /// </summary>
+        public Task<bool> ResetPasswordAsync(string emailOrPhone, string code, string newPassword)
         {
-            return PostAsync("api/users/reset-password", new { Identifier = emailOrPhone, Password = newPassword });
+            return PostAsync("api/users/reset-password", new { Identifier = emailOrPhone, Code = code, Password = newPassword });
         }
 
         /// <summary>

@@ -74,12 +74,15 @@ namespace LORNEZA.Services
             {
                 if (_db is not null) return;
                 string dbPath = Path.Combine(FileSystem.AppDataDirectory, "lorneza_video_cache.db3");
-                _db = new SQLiteAsyncConnection(dbPath,
+                var db = new SQLiteAsyncConnection(dbPath,
                     SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
-                await _db.CreateTableAsync<CachedVideo>();
+                await db.CreateTableAsync<CachedVideo>();
                 // Runs after CreateTableAsync. On a new database the columns already exist and
                 // every ALTER fails quietly; on an older file they get added.
-                await MigrateAsync();
+                await MigrateAsync(db);
+                // Shared only once set up, so the fast path never meets a missing table, and a
+                // failed setup is tried again by the next caller.
+                _db = db;
             }
             finally
             {
@@ -92,7 +95,7 @@ namespace LORNEZA.Services
         /// SQLite's ALTER TABLE IF NOT EXISTS isn't supported, so we wrap each ADD in its
         /// own try/catch and let duplicate-column errors silently no-op.
         /// </summary>
-        private static async Task MigrateAsync()
+        private static async Task MigrateAsync(SQLiteAsyncConnection db)
         {
             string[] alters =
             {
@@ -106,7 +109,7 @@ namespace LORNEZA.Services
             {
                 // Every error is swallowed, not only duplicate-column ones, so a failed ALTER
                 // never stops setup.
-                try { await _db!.ExecuteAsync(sql); }
+                try { await db.ExecuteAsync(sql); }
                 catch { /* column already exists */ }
             }
         }
@@ -152,8 +155,8 @@ namespace LORNEZA.Services
             try
             {
                 var rows = new List<CachedVideo>();
-                // One timestamp for the whole batch, so every row written by this call shares the
-                // same CachedAtTicks.
+                // One tick less for each row, so newest cache time first gives back the list's own
+                // order.
                 long now = DateTime.UtcNow.Ticks;
                 foreach (VideoModel v in videos)
                 {
@@ -183,7 +186,7 @@ namespace LORNEZA.Services
                         LikesCount = v.LikesCount,
                         CommentsCount = v.CommentsCount,
                         IsLiked = v.IsLiked,
-                        CachedAtTicks = now,
+                        CachedAtTicks = now - rows.Count,
                     });
                 }
 

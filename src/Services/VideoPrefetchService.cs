@@ -193,8 +193,8 @@ namespace LORNEZA.Services
 
                     // Guard against unreasonably large files (wrong content served).
                     var contentLength = resp.Content.Headers.ContentLength;
-                    // Only a declared Content-Length is checked. A declared 150 MB file is skipped
-                    // before anything is written.
+                    // A declared 150 MB file is skipped before anything is written; one with no
+                    // declared length once the bytes read pass the cap.
                     if (contentLength.HasValue && contentLength.Value > MaxVideoBytes)
                     {
                         Debug.WriteLine($"[Prefetch] TOO LARGE {contentLength.Value / 1024 / 1024}MB url={Short(url)} skipping");
@@ -207,8 +207,14 @@ namespace LORNEZA.Services
 
                     var buffer = new byte[64 * 1024];
                     int read;
+                    long total = 0;
                     while ((read = await src.ReadAsync(buffer.AsMemory(), ct)) > 0)
                     {
+                        if ((total += read) > MaxVideoBytes)
+                        {
+                            Debug.WriteLine($"[Prefetch] TOO LARGE over {MaxVideoBytes / 1024 / 1024}MB url={Short(url)} skipping");
+                            return;
+                        }
                         await dest.WriteAsync(buffer.AsMemory(0, read), ct);
                     }
                     await dest.FlushAsync(ct);

@@ -1,5 +1,7 @@
-// Stand-in for the backend's account API: registration, login with status, verification codes sent to
-// the outbox (a person reads it at /outbox), password reset, account deletion and restore.
+// Stand-in for the backend's account API: registration, login with status, verification codes it makes
+// and sends to the outbox (a person reads it at /outbox), password reset with such a code, account
+// deletion and restore.
+using System.Security.Cryptography;
 using System.Text;
 
 namespace Stubs.Server;
@@ -9,10 +11,11 @@ public static class AccountsApi
     public record Register(string Name, string Surname, string Email, string PhoneNumber, string Password, double Latitude, double Longitude);
     public record Login(string Email, string Password);
     public record EmailCode(string Email, string Code);
-    public record SmsCode(string Phone, string Code);
+    public record EmailTo(string Email);
+    public record SmsTo(string Phone);
     public record PasswordRequest(string Password);
     public record CodeRequest(string Code);
-    public record Reset(string Identifier, string Password);
+    public record Reset(string Identifier, string Code, string Password);
 
     public static void MapAccounts(this WebApplication app, Store store)
     {
@@ -45,22 +48,24 @@ public static class AccountsApi
             }
         });
 
-        app.MapPost("/api/users/verification/email", (EmailCode req) => SendCode(store, "email", req.Email, req.Code));
-        app.MapPost("/api/users/verification/sms", (SmsCode req) => SendCode(store, "sms", req.Phone, req.Code));
+        app.MapPost("/api/users/verification/email", (EmailTo req) => SendCode(store, "email", req.Email));
+        app.MapPost("/api/users/verification/sms", (SmsTo req) => SendCode(store, "sms", req.Phone));
 
         app.MapPost("/api/users/verification/verify", (EmailCode req) =>
         {
             lock (store) return Results.Ok(store.Codes.TryGetValue(Store.CodeKey(req.Email), out var code) && code == req.Code?.Trim());
         });
 
-        // Only for an identifier that was sent a code: the app checks the code before this step.
+        // Only with the last code sent to this identifier, which it uses up.
         app.MapPost("/api/users/reset-password", (Reset req) =>
         {
             lock (store)
             {
                 var user = store.FindByEmailOrPhone(req.Identifier, req.Identifier);
                 if (user == null || string.IsNullOrWhiteSpace(req.Password)) return Results.BadRequest();
-                if (!store.Codes.Remove(Store.CodeKey(req.Identifier))) return Results.StatusCode(StatusCodes.Status403Forbidden);
+                if (!store.Codes.TryGetValue(Store.CodeKey(req.Identifier), out var code) || code != req.Code?.Trim())
+                    return Results.StatusCode(StatusCodes.Status403Forbidden);
+                store.Codes.Remove(Store.CodeKey(req.Identifier));
                 user.Password = req.Password;
                 return Results.Ok();
             }
@@ -115,9 +120,10 @@ public static class AccountsApi
         });
     }
 
-    private static IResult SendCode(Store store, string channel, string to, string code)
+    private static IResult SendCode(Store store, string channel, string to)
     {
-        if (string.IsNullOrWhiteSpace(to) || string.IsNullOrWhiteSpace(code)) return Results.BadRequest();
+        if (string.IsNullOrWhiteSpace(to)) return Results.BadRequest();
+        var code = RandomNumberGenerator.GetInt32(100000, 1000000).ToString();
         lock (store)
         {
             store.Codes[Store.CodeKey(to)] = code;

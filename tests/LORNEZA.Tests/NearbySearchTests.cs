@@ -121,5 +121,10 @@ public class NearbySearchTests
         Assert.Contains("Select Distance: - ▾ ()", screen.Render());
         Assert.Contains("0 found", screen.Render());
         Assert.Equal(DistanceUnit.Turtle, SettingsService.DistanceUnit);
+
+        Assert.DoesNotContain("CANCEL", screen.Render());
+        screen.Tap("OK");
+        await screen.Until(() => !screen.Render().Contains("Please select a distance first"));
+        Assert.IsType<SearchContactsPage>(screen.CurrentPage);
     }
 }

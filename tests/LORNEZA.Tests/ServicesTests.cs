@@ -23,13 +23,15 @@ public class ServicesTests
     }
 
     [Fact]
-    public async Task Video_cache_reads_by_user_and_keeps_each_field()
+    public async Task Video_cache_keeps_the_order_and_each_field_and_reads_by_user()
     {
         var cache = new VideoCacheService();
         await cache.ReplaceCacheAsync([
-            new VideoModel { Id = 501, UsersId = 7, Caption = "sunset", CaptionFontSize = 20, ProfilePicturePath = "http://pics.example/7.jpg" },
             new VideoModel { Id = 502, UsersId = 8 },
+            new VideoModel { Id = 501, UsersId = 7, Caption = "sunset", CaptionFontSize = 20, ProfilePicturePath = "http://pics.example/7.jpg" },
         ]);
+
+        Assert.Equal([502, 501], (await cache.GetAllAsync()).Select(row => row.Id));
 
         var mine = VideoCacheService.ToVideoModel(Assert.Single(await cache.GetByUserAsync(7)));
         Assert.Equal((501, "sunset", 20, "http://pics.example/7.jpg"), (mine.Id, mine.Caption, mine.CaptionFontSize, mine.ProfilePicturePath));

@@ -63,9 +63,16 @@ namespace LORNEZA.Platforms.Android
         private static long GetDurationMs(string videoPath)
         {
             var mmr = new MediaMetadataRetriever();
-            mmr.SetDataSource(videoPath);
-            var dur = mmr.ExtractMetadata(MetadataKey.Duration);
-            mmr.Release();
+            string? dur;
+            try
+            {
+                mmr.SetDataSource(videoPath);
+                dur = mmr.ExtractMetadata(MetadataKey.Duration);
+            }
+            finally
+            {
+                mmr.Release();
+            }
 
             // Missing duration metadata gives 0, which never triggers a trim.
             if (dur == null) return 0;
@@ -80,15 +87,17 @@ namespace LORNEZA.Platforms.Android
         private static bool TrimVideo(string inputPath, string outputPath, long maxDurationMs)
         {
             // Returns false instead of throwing; the caller then keeps the original file.
+            MediaExtractor? extractor = null;
+            MediaMuxer? muxer = null;
             try
             {
                 if (System.IO.File.Exists(outputPath))
                     System.IO.File.Delete(outputPath);
 
-                var extractor = new MediaExtractor();
+                extractor = new MediaExtractor();
                 extractor.SetDataSource(inputPath);
 
-                var muxer = new MediaMuxer(outputPath, MuxerOutputType.Mpeg4);
+                muxer = new MediaMuxer(outputPath, MuxerOutputType.Mpeg4);
 
                 int trackCount = extractor.TrackCount;
                 int[] muxerTrackIndices = new int[trackCount];
@@ -147,7 +156,10 @@ namespace LORNEZA.Platforms.Android
             }
             catch (Exception)
             {
-                // cleanup partially-written file so we don't leave unusable output
+                // Release both first, so the output file is closed, then clean up the
+                // partially-written file so we don't leave unusable output
+                try { muxer?.Release(); } catch { }
+                try { extractor?.Release(); } catch { }
                 try
                 {
                     if (System.IO.File.Exists(outputPath))
@@ -163,13 +175,19 @@ namespace LORNEZA.Platforms.Android
             try
             {
                 var mmr = new MediaMetadataRetriever();
-                mmr.SetDataSource(videoPath);
+                Bitmap? bitmap;
+                try
+                {
+                    mmr.SetDataSource(videoPath);
 
-                // Try a frame a little into the video for a nicer thumbnail
-                var bitmap = mmr.GetFrameAtTime(2_000_000, Option.ClosestSync)
+                    // Try a frame a little into the video for a nicer thumbnail
+                    bitmap = mmr.GetFrameAtTime(2_000_000, Option.ClosestSync)
                           ?? mmr.GetFrameAtTime(0, Option.ClosestSync); // Fallback to first frame
-
-                mmr.Release();
+                }
+                finally
+                {
+                    mmr.Release();
+                }
 
                 if (bitmap == null)
                 {
