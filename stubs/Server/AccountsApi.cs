@@ -53,7 +53,7 @@ public static class AccountsApi
 
         app.MapPost("/api/users/verification/verify", (EmailCode req) =>
         {
-            lock (store) return Results.Ok(store.Codes.TryGetValue(Store.CodeKey(req.Email), out var code) && code == req.Code?.Trim());
+            lock (store) return Results.Ok(IsLastCode(store, req.Email, req.Code));
         });
 
         // Only with the last code sent to this identifier, which it uses up.
@@ -63,8 +63,7 @@ public static class AccountsApi
             {
                 var user = store.FindByEmailOrPhone(req.Identifier, req.Identifier);
                 if (user == null || string.IsNullOrWhiteSpace(req.Password)) return Results.BadRequest();
-                if (!store.Codes.TryGetValue(Store.CodeKey(req.Identifier), out var code) || code != req.Code?.Trim())
-                    return Results.StatusCode(StatusCodes.Status403Forbidden);
+                if (!IsLastCode(store, req.Identifier, req.Code)) return Results.StatusCode(StatusCodes.Status403Forbidden);
                 store.Codes.Remove(Store.CodeKey(req.Identifier));
                 user.Password = req.Password;
                 return Results.Ok();
@@ -119,6 +118,10 @@ public static class AccountsApi
             return Results.Text(text.ToString());
         });
     }
+
+    /// <summary>Whether the code is the last one sent to this email or phone; the caller holds the lock.</summary>
+    private static bool IsLastCode(Store store, string to, string? code)
+        => store.Codes.TryGetValue(Store.CodeKey(to), out var sent) && sent == code?.Trim();
 
     private static IResult SendCode(Store store, string channel, string to)
     {
