@@ -25,8 +25,8 @@ public partial class MyVideosPage : ContentPage
         FilteredVideolist.Clear();
         foreach (var item in App.Current.Resources.MergedDictionaries ?? new List<ResourceDictionary>())
         {
-            item.TryGetValue("sharedHttpClient", out var sessionTm);
-            if (sessionTm is HttpClient httpClient)
+            item.TryGetValue("sharedHttpClient", out var value);
+            if (value is HttpClient httpClient)
             {
                 _sharedHttpClient = httpClient;
             }

@@ -565,30 +565,30 @@ namespace LORNEZA
             DistancePicker.Items.Clear();
 
             var units = SettingsService.DistanceUnit;
-            var items2 = new List<string>();
+            var distanceOptions = new List<string>();
             
             // Turtle adds no options, leaving the picker empty; a search then stops at the
             // select-distance alert.
             if (units == DistanceUnit.Turtle) {  }
             else if (units == DistanceUnit.Kilometers)
             {
-                items2.AddRange(new[] { "2 km", "5 km", "10 km", "20 km", "50 km", "100 km" });
+                distanceOptions.AddRange(new[] { "2 km", "5 km", "10 km", "20 km", "50 km", "100 km" });
             }
             else if (units == DistanceUnit.Miles)
             {
-                items2.AddRange(new[] { "1 mile", "3 miles", "5 miles", "10 miles", "20 miles", "50 miles" });
+                distanceOptions.AddRange(new[] { "1 mile", "3 miles", "5 miles", "10 miles", "20 miles", "50 miles" });
             }
             else if (units == DistanceUnit.Meters)
             {
-                items2.AddRange(new[] { "2000 m", "5000 m", "10000 m", "20000 m", "50000 m", "100000 m" });
+                distanceOptions.AddRange(new[] { "2000 m", "5000 m", "10000 m", "20000 m", "50000 m", "100000 m" });
             }
             else
             {
                 // Any unit not matched above, including Feet, gets the feet list.
-                items2.AddRange(new[] { "3300 ft", "8000 ft", "16000 ft", "32000 ft", "82000 ft", "164000 ft" });
+                distanceOptions.AddRange(new[] { "3300 ft", "8000 ft", "16000 ft", "32000 ft", "82000 ft", "164000 ft" });
             }
             
-            foreach (var item in items2)
+            foreach (var item in distanceOptions)
                 DistancePicker.Items.Add(item);
             
             // A saved label only matches if the unit is unchanged; after a unit switch nothing

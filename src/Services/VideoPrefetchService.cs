@@ -20,7 +20,7 @@ namespace LORNEZA.Services
         {
             // One client for the whole process. It is never disposed, and its headers are set only
             // once, here.
-            var c = new HttpClient { Timeout = TimeSpan.FromSeconds(90) };
+            var c = new HttpClient { Timeout = TimeSpan.FromSeconds(DownloadTimeoutSeconds) };
             c.DefaultRequestHeaders.UserAgent.ParseAdd("LORNEZA/1.0");
             return c;
         });
