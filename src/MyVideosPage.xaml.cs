@@ -35,10 +35,7 @@ public partial class MyVideosPage : ContentPage
         // The page binds to this view model, so XAML bindings like IsUploading and the alert
         // fields resolve against it, not against the page's own collections.
         var vm = new VideolistViewModel(_sharedHttpClient);
-        vm.ActiveVideoModel.Player = GlobalPlayer;
-        Appearing += (s, e) => vm.ActiveVideoModel.StartFollowing(Dispatcher);
-        Disappearing += (s, e) => vm.ActiveVideoModel.StopFollowing();
-        ParentChanged += (s, e) => { if (Parent == null) vm.Detach(); };
+        vm.AttachTo(this, GlobalPlayer);
         BindingContext = vm;
         vm.PropertyChanged += async (s, e) => 
         {

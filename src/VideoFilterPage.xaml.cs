@@ -31,7 +31,6 @@ public partial class VideoFilterPage : ContentPage
         ((INameScope)names).RegisterName(nameof(VideoFilterPageContent), VideoFilterPageContent);
 
         var vm = new VideoFilterViewModel();
-        vm.ActiveVideoModel.Player = GlobalPlayer;
         vm.SelectedDistance = DistancePicker.SelectedItem as string;
         DistancePicker.SelectedIndexChanged += (s, e) => vm.SelectedDistance = DistancePicker.SelectedItem as string;
         vm.PropertyChanged += (s, e) =>
@@ -54,9 +53,7 @@ public partial class VideoFilterPage : ContentPage
             vm.CurrentVideo.ErrorMessage = "This video can't be played right now.";
             vm.CurrentVideo.HasError = true;
         };
-        Appearing += (s, e) => vm.ActiveVideoModel.StartFollowing(Dispatcher);
-        Disappearing += (s, e) => vm.ActiveVideoModel.StopFollowing();
-        ParentChanged += (s, e) => { if (Parent == null) vm.Detach(); };
+        vm.AttachTo(this, GlobalPlayer);
         BindingContext = vm;
         _ = vm.LoadAsync();
     }

@@ -30,6 +30,18 @@ namespace LORNEZA.ViewModels
             VideoEventBus.NewVideoUploaded += OnNewVideoUploaded;
         }
 
+        /// <summary>
+        /// Plays on the page's player, follows it while the page is shown, and stops following the
+        /// event bus once the page is closed.
+        /// </summary>
+        public void AttachTo(Page page, CommunityToolkit.Maui.Views.MediaElement player)
+        {
+            ActiveVideoModel.Player = player;
+            page.Appearing += (s, e) => ActiveVideoModel.StartFollowing(page.Dispatcher);
+            page.Disappearing += (s, e) => ActiveVideoModel.StopFollowing();
+            page.ParentChanged += (s, e) => { if (page.Parent == null) Detach(); };
+        }
+
         /// <summary>Stops following the event bus, once the page showing this list is closed.</summary>
         public void Detach()
         {
